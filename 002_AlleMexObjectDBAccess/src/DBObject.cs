@@ -263,7 +263,7 @@ namespace AlleMex.ObjectDBAccess
 
                 for (int nC = 0; nC < Relazione.ListaCollegamenti.Count; nC++)
                 {
-                    InfoSorgente[nC] = Oggetto.GetAttributo(Oggetto.GetType(), Relazione.ListaCollegamenti[nC].TipoDatoSorgente, Relazione.ListaCollegamenti[nC].CampoSorgente);
+                    InfoSorgente[nC] = Oggetto.GetAttributo(Oggetto.GetType(), Relazione.ListaCollegamenti[nC].TipoDatoSorgente, (string)Relazione.ListaCollegamenti[nC].CampoSorgente);
                     InfoDestinazione[nC] = Oggetto.GetAttributo(Relazione.TipoDestinazione, eTipoDato.TD_Campo, Relazione.ListaCollegamenti[nC].CampoDestinazione);
                 }
 
@@ -457,7 +457,7 @@ namespace AlleMex.ObjectDBAccess
 
                 for (int nC = 0; nC < Relazione.ListaCollegamenti.Count; nC++)
                 {
-                    InfoSorgente[nC] = Oggetto.GetAttributo(Oggetto.GetType(), Relazione.ListaCollegamenti[nC].TipoDatoSorgente, Relazione.ListaCollegamenti[nC].CampoSorgente);
+                    InfoSorgente[nC] = Oggetto.GetAttributo(Oggetto.GetType(), Relazione.ListaCollegamenti[nC].TipoDatoSorgente, (string)Relazione.ListaCollegamenti[nC].CampoSorgente);
                     InfoDestinazione[nC] = Oggetto.GetAttributo(Relazione.TipoDestinazione, eTipoDato.TD_Campo, Relazione.ListaCollegamenti[nC].CampoDestinazione);
                 }
                 if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)))

@@ -16,8 +16,9 @@ namespace AlleMex.ObjectDBAccess
         //campo delle proprietà (stringa ,  puntatore).Esempio : DoveCercare = "NomeCampo";
         TD_Campo,//Rappresenta che il dato da mettere nella guery sarà il valore del campo puntato
         // dal secondo campo (CamPoEsempio,Puntatore). Esempio : DoveCercare = prova.NomeCampo;
-        TD_Attributo//Rappresenta che il dato da mettere nella query sarà il valore dell'attributo del campo puntato.
+        TD_Attributo,//Rappresenta che il dato da mettere nella query sarà il valore dell'attributo del campo puntato.
         //Dall'obbligo del secondo campo(CampoEsempio, puntatore).Esempio : DoveCercare = prova.Id;
+        Nessuno
     }
     /// <summary>
     /// Indica il tipo di relazione
@@ -29,6 +30,7 @@ namespace AlleMex.ObjectDBAccess
         TR_1_N = 2,
         TR_N_1 = 4,
         TR_N_M = 8,
+        TR_Children = TR_1_1 | TR_1_N | TR_N_M,
         TR_All = 31
     }
     /// <summary>

@@ -146,7 +146,7 @@ namespace AlleMex.ObjectDBAccess
                     return true;
 
                 //Se ho una mappa di attributi extra, creo i campi necessari
-                FieldInfo[] Campi = DBObject_Utils.GetCampiRelazioni(TipoOggettoExtra, eTipoFieldInfo.Campi);
+                IList<FieldInfo> Campi = DBObject_Utils.GetCampiRelazioni(TipoOggettoExtra, eTipoFieldInfo.Campi);
                 foreach (FieldInfo FieldInfo in Campi)
                 {
                     // Fields rejected by this check add no column to the bridge table.

@@ -19,7 +19,7 @@ namespace AlleMex.ObjectDBAccess
         /// the codes build up over the life of this instance.
         /// </summary>
         private List<int> CodiciEccezione = new List<int>();
-        internal cErrori(DBObject Oggetto)
+        internal cErrori(DBObject Oggetto = null)
         {
             this.Oggetto = Oggetto;
         }

@@ -12,7 +12,7 @@ namespace AlleMex.ObjectDBAccess
         internal RelazioneAttribute Relazione;
         internal FieldInfo InfoAttributo;
 
-        internal cInfoRelazione(RelazioneAttribute relazione, FieldInfo FI)
+        internal cInfoRelazione(RelazioneAttribute relazione, FieldInfo FI = null)
         {
             Relazione = relazione;
             InfoAttributo = FI;
