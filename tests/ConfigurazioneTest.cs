@@ -1,0 +1,32 @@
+using AlleMex.ObjectDBAccess;
+using Xunit;
+
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerAssembly)]
+
+public class ConfigurazioneTest
+{
+    [Theory]
+    [InlineData("Data Source=/tmp/archivio.sdf", cTipoDatabase.eTipoDatabase.SQLServerCE)]
+    [InlineData("/tmp/archivio.sdf", cTipoDatabase.eTipoDatabase.SQLServerCE)]
+    [InlineData(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=C:\dati\archivio.mdb", cTipoDatabase.eTipoDatabase.Access)]
+    [InlineData("DSN=Archivio", cTipoDatabase.eTipoDatabase.Access)]
+    [InlineData(@"C:\dati\archivio.mdb", cTipoDatabase.eTipoDatabase.Access)]
+    [InlineData(@"Data Source=(LocalDB)\MSSQLLocalDB;AttachDbFilename=C:\dati\archivio.mdf", cTipoDatabase.eTipoDatabase.SQLServer_File)]
+    [InlineData("Server=localhost;Initial Catalog=Archivio;Integrated Security=True", cTipoDatabase.eTipoDatabase.SQLServer)]
+    [InlineData("", cTipoDatabase.eTipoDatabase.Nessuno)]
+    [InlineData("archivio.txt", cTipoDatabase.eTipoDatabase.Nessuno)]
+    public void IlMotoreSiDeduceDallaStringa(string Stringa, cTipoDatabase.eTipoDatabase Atteso)
+    {
+        Assert.Equal(Atteso, cTipoDatabase.CalcolaTipoDataBase(Stringa));
+    }
+
+    [Fact]
+    public void InizializzaDLLImpostaStringaMotoreELivello()
+    {
+        cSetup.InizializzaDLL("Data Source=/tmp/a.sdf", eTipoMessaggi.Debug);
+        Assert.Equal(eTipoMessaggi.Debug, cSetup.TipoMessaggi);
+        Assert.IsType<System.Data.SqlServerCe.SqlCeCommand>(new DB_AccessBase().Comando);
+        cSetup.StringaDiConnessione = "DSN=Archivio";
+        Assert.IsType<System.Data.Odbc.OdbcCommand>(new DB_AccessBase().Comando);
+    }
+}
