@@ -989,7 +989,7 @@ namespace AlleMex.ObjectDBAccess
             try
             {
                 StartTransazioneUnica(GestiscoLaTransazione, cSetup._IsolationLevel);
-                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione);
+                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione) { Errori = Errori };
                 var Esito = DBAccess.Cancellazione(this, GetType());
 
                 if (Esito)
@@ -1054,7 +1054,7 @@ namespace AlleMex.ObjectDBAccess
             {
                 // No transaction is opened here. DB_Access gets whatever connection and
                 // transaction this instance holds, possibly none.
-                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione);
+                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione) { Errori = Errori };
                 if (DBAccess.CaricaTypeExtra(this, Id, TipoOggettoInRelazione, IdOggettoInRelazione, NomeTabellaPonte) == true)
                 {
                     // Indico che la classe è caricata al 100%
@@ -1112,7 +1112,7 @@ namespace AlleMex.ObjectDBAccess
 
                 // Incializzo la connessione e apro una transazione di livello base
                 StartTransazioneUnica(GestiscoLaTransazione, cSetup._IsolationLevel);
-                DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione);
+                DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione) { Errori = Errori };
                 if ((Esito = DBAccess.Carica(this, Id, GetType())) == false)
                 {
                     if (GestiscoLaTransazione && Transazione != null)
@@ -1197,7 +1197,7 @@ namespace AlleMex.ObjectDBAccess
         public bool Salva(bool? ForceSave = null)
         {
             // Se non è assegnata qualcosa la assegno io....
-            ForceSave = (bool)(ForceSave == null ? cSetup.SalvaSoloModifiche : ForceSave);
+            ForceSave = (bool)(ForceSave == null ? !cSetup.SalvaSoloModifiche : ForceSave);
 
             // la prima verifica avviene di seguito... verifica se l'oggetto è stato caricato da 
             // qualche parte oppure è da salvare.. han seeconda a flag indica il tipo di operazione di salvataggio...
@@ -1279,7 +1279,7 @@ namespace AlleMex.ObjectDBAccess
                 try
                 {
                     StartTransazioneUnica(GestiscoLaTransazione, cSetup._IsolationLevel);
-                    var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione);
+                    var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione) { Errori = Errori };
                     var Esito = DBAccess.Salva(this, GetType(), Aggiornare, ForceSave, VerificaEsistenza, SalvataggioCompleto);
 
                     if (Esito)
@@ -1421,7 +1421,7 @@ namespace AlleMex.ObjectDBAccess
                 if (InizializzaOperazione("Cancellare", SoloClassiAttive) == false)
                     return false;
 
-                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione);
+                var DBAccess = new DB_Access(StringaDiConnessione, TipoMessaggi, Connessione, Transazione) { Errori = Errori };
                 // This starts true and is passed by reference. Whatever DB_Access leaves in it
                 // becomes the stored flag for the type, not the SoloClassiAttive argument and not
                 // Esito.

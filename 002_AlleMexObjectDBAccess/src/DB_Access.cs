@@ -648,25 +648,25 @@ namespace AlleMex.ObjectDBAccess
 
         // Simple types are filled straight from the listed rows. Any other type needs a full
         // Carica by Id per row to bring in base tables and relations.
+        DB.Comando.CommandText = (IsSemplice(Tipo) ? "SELECT * FROM " : "SELECT id FROM ") + GetNomeTabella(Tipo);
+        // Filters are joined with AND. A non-null empty array leaves a bare " WHERE " at the end
+        // of the command.
+        if (Filters != null)
+          {
+          bool Primo = true;
+          DB.Comando.CommandText += " WHERE ";
+          foreach (var Filter in Filters)
+            {
+            if (!Primo)
+              DB.Comando.CommandText += " AND ";
+
+            DB.AddFilterWhere(Filter.NomeCampo, Filter.Operation, Filter.Valore);
+            Primo = false;
+            }
+          }
+
         if (IsSemplice(Tipo))
           {
-          DB.Comando.CommandText = "SELECT * FROM " + GetNomeTabella(Tipo);
-          // Filters are joined with AND. A non-null empty array leaves a bare " WHERE " at the end
-          // of the command.
-          if (Filters != null)
-            {
-            bool Primo = true;
-            DB.Comando.CommandText += " WHERE ";
-            foreach (var Filter in Filters)
-              {
-              if (!Primo)
-                DB.Comando.CommandText += " AND ";
-
-              DB.AddFilterWhere(Filter.NomeCampo, Filter.Operation, Filter.Valore);
-              Primo = false;
-              }
-            }
-
           if (!DB.EseguiComando()) return false;
 
           if (DB.HasRows)
@@ -700,8 +700,6 @@ namespace AlleMex.ObjectDBAccess
           }
         else
           {
-          DB.Comando.CommandText = "SELECT id FROM " + GetNomeTabella(Tipo);
-
           if (!DB.EseguiComando()) return false;
           if (DB.HasRows)
             {
