@@ -572,6 +572,7 @@ namespace AlleMex.ObjectDBAccess
                 // private Modified(bool) of Send. That overload ignores the change while Send is
                 // loading or copying.
                 Send.Modified(TieneTraccia);
+                Send.NotifyPropertyChanged(PropertyName);
 
                 if (Send.OnModifiedField == null)
                     return;
@@ -1021,7 +1022,7 @@ namespace AlleMex.ObjectDBAccess
         /// Only inactive classes marked as N-M extra types may be loaded this way. An active class
         /// is refused with error 71 and pointed to Carica.
         /// </summary>
-        internal bool CaricaTypeExtra(int Id, Type TipoOggettoInRelazione, int IdOggettoInRelazione, string NomeTabellaPonte)
+        public bool CaricaTypeExtra(int Id, Type TipoOggettoInRelazione, int IdOggettoInRelazione, string NomeTabellaPonte)
         {
             // Verifica se la classe corrente è disabilitata per qualche ragione che non sia 
             // quella di essere indicata come 'TipoOggettoExtra' una relazione N_M

@@ -3054,7 +3054,7 @@ namespace AlleMex.ObjectDBAccess
                 var O = ( DBObject )Activator.CreateInstance( Tipo );
                 O.StringaDiConnessione = cSetup.StringaDiConnessione;
                 O.Id = Id;
-                return O.Cancellazione( true );
+                return O.VerificaCancellazione( true );
             }
             catch( Exception e )
             {
@@ -3304,6 +3304,7 @@ namespace AlleMex.ObjectDBAccess
                     { NomeOggetto = Tmp.GetType().Name; } // SE QUA TROVA IL NOME DELL'OGGETTO, ALLORA NON C'E' IL NOME DEFINITO NELL'ATTRIBUTO DELLA CLASSE
                     M += "\n\nOggetto di tipo='" + NomeOggetto + "' con Id='" + Tmp.Id.ToString() + "' che usa l'elemento che si sta tentando di eliminare.";
                 }
+                MessageBox.Show( M, "Informazione" );
             }
             catch( Exception )
             { return; }

@@ -2483,7 +2483,7 @@ namespace AlleMex.ObjectDBAccess
         {
         // Needs a type with a base other than DBObject. The base part is loaded by Id; the bridge
         // row matching both Ids then fills the fields whose column name is identical to a result
-        // column.
+        // column, except the bridge row's own Id.
         if (TipoBase == null || TipoBase == typeof(DBObject))
           {
           Errori.AddErrore("Errore in CaricaTypeExtra().\n TipoBase non definito");
@@ -2525,7 +2525,7 @@ namespace AlleMex.ObjectDBAccess
             {
             foreach (FieldInfo Attributo in AttributiDaImpostare)
               {
-              if (GetCampoDaAttributo(Attributo) == IDr.GetName(Campo))
+              if (IDr.GetName(Campo).ToUpper() != "ID" && GetCampoDaAttributo(Attributo) == IDr.GetName(Campo))
                 {
                 Attributo.SetValue(Oggetto, IDr.GetValue(Campo));
                 }
