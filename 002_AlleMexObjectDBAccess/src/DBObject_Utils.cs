@@ -2676,7 +2676,7 @@ namespace AlleMex.ObjectDBAccess
         /// </summary>
         /// <param name="Stringa"></param>
         /// <returns></returns>
-        private static string GetNomeDBDaStringa( string Stringa )
+        internal static string GetNomeDBDaStringa( string Stringa )
         {
             try
             {
@@ -3137,13 +3137,15 @@ namespace AlleMex.ObjectDBAccess
                             SceltaArchivio( ref Stringak, ref NomeArchivio, true, false, false );
                             break;
                         case cTipoDatabase.eTipoDatabase.SQLServerCE:
-                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, true, false );
+                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, false, true );
                             break;
                         case cTipoDatabase.eTipoDatabase.SQLServer_File:
-                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, false, true );
+                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, true, false );
                             break;
                     }
                 }
+                else
+                { Stringak = FormSceltaArchivio.GetStringaDiConnessione( StringaDiConnessione, CambioTipoDatabase ); }
                 if( string.IsNullOrEmpty( Stringak ) )
                 { return null; }
 

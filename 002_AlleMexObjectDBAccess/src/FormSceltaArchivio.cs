@@ -27,6 +27,7 @@ namespace AlleMex.ObjectDBAccess
 			FSD = new FormSceltaArchivio();
 			try
 			{
+				FSD.StringaDiConnessione = StringaDiConnessione;
 				// The list must be filled before Text is set. When the text matches an item, the
 				// combo selects it, and the selection handler then lays out the fields.
 				FSD.AggiornaListaOrigineDati();
@@ -41,7 +42,7 @@ namespace AlleMex.ObjectDBAccess
 
 				// Only OK returns a value. Annulla sets Abort, so it yields null.
 				if (FSD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-					return StringaDiConnessione;
+					return FSD.StringaDiConnessione;
 
 				return null;
 			}
@@ -132,7 +133,11 @@ namespace AlleMex.ObjectDBAccess
 
 		private void SceltaDatabase_Click(object sender, EventArgs e)
 		{
-			DBObject_Utils.SceltaStringaDiConnessione(StringaDiConnessione, false);
+			String Scelta = DBObject_Utils.SceltaStringaDiConnessione(StringaDiConnessione, false);
+			if (Scelta == null)
+				return;
+			StringaDiConnessione = Scelta;
+			NomeDatabase.Text = DBObject_Utils.GetNomeDBDaStringa(Scelta);
 		}
 
 		private void OrigineDati_SelectedIndexChanged(object sender, EventArgs e)
