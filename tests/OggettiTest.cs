@@ -197,11 +197,11 @@ public class OggettiTest
     {
         using (var A = new Archivio(eTipoMessaggi.Debug))
         {
-            var Testi = MessaggiBox.Rispondi(() => Assert.False(new Articolo().Carica(99)));
+            var Testi = Finestre.Rispondi(() => Assert.False(new Articolo().Carica(99)));
             Assert.Contains(Testi, t => t.Contains("DataReader vuoto per Id='99"));
 
             cSetup.TipoMessaggi = eTipoMessaggi.Critici;
-            Assert.Empty(MessaggiBox.Rispondi(() => Assert.False(new Articolo().Carica(99))));
+            Assert.Empty(Finestre.Rispondi(() => Assert.False(new Articolo().Carica(99))));
         }
     }
 }

@@ -68,18 +68,18 @@ public class RelazioniTest
             Assert.True(O.Salva());
             var Cliente = O.Cliente;
 
-            var Testi = MessaggiBox.Rispondi(() => Assert.False(Cliente.Cancella()));
+            var Testi = Finestre.Rispondi(() => Assert.False(Cliente.Cancella()));
             Assert.Contains("Oggetto di tipo='Ordine' con Id='" + O.Id + "'", Assert.Single(Testi));
             Assert.Single(A.Leggi("SELECT Id FROM Clienti"));
 
-            MessaggiBox.Rispondi(() => Assert.False(Cliente.VerificaCancellazione()));
-            MessaggiBox.Rispondi(() => Assert.False(DBObject_Utils.IsCancellabile(typeof(Cliente), Cliente.Id)));
-            MessaggiBox.Rispondi(() => Assert.False(DBObject.Cancella(typeof(Cliente), Cliente.Id)));
+            Finestre.Rispondi(() => Assert.False(Cliente.VerificaCancellazione()));
+            Finestre.Rispondi(() => Assert.False(DBObject_Utils.IsCancellabile(typeof(Cliente), Cliente.Id)));
+            Finestre.Rispondi(() => Assert.False(DBObject.Cancella(typeof(Cliente), Cliente.Id)));
             Assert.Single(A.Leggi("SELECT Id FROM Clienti"));
 
             var Vincoli = DBObject_Utils.GetVincoli(A.Connessione, Cliente);
             Assert.Equal(O.Id, Assert.IsType<Ordine>(Assert.Single(Vincoli)).Id);
-            Testi = MessaggiBox.Rispondi(() => DBObject_Utils.DisplayVincoli(Cliente, Vincoli));
+            Testi = Finestre.Rispondi(() => DBObject_Utils.DisplayVincoli(Cliente, Vincoli));
             Assert.Contains("Oggetto di tipo='Ordine' con Id='" + O.Id + "'", Assert.Single(Testi));
 
             Assert.True(DBObject.Cancellazione(typeof(Cliente), Cliente.Id));
@@ -100,9 +100,9 @@ public class RelazioniTest
 
             var E = new Etichetta { Nome = "fragile", TipoMessaggi = eTipoMessaggi.Richiesta };
             Assert.True(E.Salva());
-            Assert.Single(MessaggiBox.Rispondi(() => Assert.True(E.Cancella()), System.Windows.Forms.DialogResult.No));
+            Assert.Single(Finestre.Rispondi(() => Assert.True(E.Cancella()), System.Windows.Forms.DialogResult.No));
             Assert.Equal(2, A.Leggi("SELECT Id FROM Etichette").Count);
-            Assert.Single(MessaggiBox.Rispondi(() => Assert.True(E.Cancella()), System.Windows.Forms.DialogResult.Yes));
+            Assert.Single(Finestre.Rispondi(() => Assert.True(E.Cancella()), System.Windows.Forms.DialogResult.Yes));
             Assert.Single(A.Leggi("SELECT Id FROM Etichette"));
         }
     }
