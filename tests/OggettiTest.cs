@@ -145,6 +145,10 @@ public class OggettiTest
             Assert.True(DBObject_Utils.ClearDatabase(A.Connessione));
             Assert.Empty(A.Leggi("SELECT Id FROM Articoli"));
             Assert.False(DBObject_Utils.RemoveTables(A.Connessione));
+            string Nuovo = A.File.Replace(".sdf", "-nuovo.sdf");
+            Assert.True(DBObject_Utils.RemoveTables("Data Source=" + Nuovo));
+            Assert.True(System.IO.File.Exists(Nuovo));
+            System.IO.File.Delete(Nuovo);
         }
     }
 

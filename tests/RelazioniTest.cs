@@ -41,6 +41,10 @@ public class RelazioniTest
             Assert.Equal("urgente", Assert.Single(L.Etichette).Nome);
             var P = Assert.IsType<PromozioneApplicata>(L.Promozioni["estate"]);
             Assert.Equal(0.1, P.Sconto);
+
+            Assert.True(DBObject_Utils.IsInRelazione(typeof(Ordine), typeof(Cliente), eTipoRelazione.TR_N_1));
+            Assert.True(DBObject_Utils.IsInRelazione(typeof(Ordine), typeof(Etichetta), eTipoRelazione.TR_All));
+            Assert.False(DBObject_Utils.IsInRelazione(typeof(Ordine), typeof(Cliente), eTipoRelazione.TR_1_N));
         }
     }
 
