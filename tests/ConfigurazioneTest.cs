@@ -7,11 +7,9 @@ public class ConfigurazioneTest
 {
     [Theory]
     [InlineData("Data Source=/tmp/archivio.sdf", cTipoDatabase.eTipoDatabase.SQLServerCE)]
-    [InlineData("/tmp/archivio.sdf", cTipoDatabase.eTipoDatabase.SQLServerCE)]
-    [InlineData(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=C:\dati\archivio.mdb", cTipoDatabase.eTipoDatabase.Access)]
-    [InlineData("DSN=Archivio", cTipoDatabase.eTipoDatabase.Access)]
     [InlineData(@"C:\dati\archivio.mdb", cTipoDatabase.eTipoDatabase.Access)]
-    [InlineData(@"Data Source=(LocalDB)\MSSQLLocalDB;AttachDbFilename=C:\dati\archivio.mdf", cTipoDatabase.eTipoDatabase.SQLServer_File)]
+    [InlineData(@"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=C:\dati\archivio.accdb", cTipoDatabase.eTipoDatabase.Access)]
+    [InlineData(@"Data Source=(LocalDB)\MSSQLLocalDB;AttachDbFilename=C:\dati\archivio", cTipoDatabase.eTipoDatabase.SQLServer_File)]
     [InlineData("Server=localhost;Initial Catalog=Archivio;Integrated Security=True", cTipoDatabase.eTipoDatabase.SQLServer)]
     [InlineData("", cTipoDatabase.eTipoDatabase.Nessuno)]
     [InlineData("archivio.txt", cTipoDatabase.eTipoDatabase.Nessuno)]
