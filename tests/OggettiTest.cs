@@ -142,6 +142,13 @@ public class OggettiTest
             Assert.Equal(new object[] { 1 }, A.Leggi("SELECT Id FROM Articoli"));
             Assert.Empty(A.Leggi("SELECT Id FROM ArticoliSpeciali"));
 
+            Assert.True(RelazioniTest.NuovoOrdine().Salva());
+            Assert.True(DBObject_Utils.Clear(typeof(Ordine)));
+            foreach (var Tabella in new[] { "Ordini", "Indirizzi", "RigheOrdine", "OrdiniEtichette", "OrdiniPromozioni" })
+                Assert.Empty(A.Leggi("SELECT Id FROM " + Tabella));
+            Assert.Single(A.Leggi("SELECT Id FROM Etichette"));
+            Assert.Single(A.Leggi("SELECT Id FROM Promozioni"));
+
             Assert.True(DBObject_Utils.ClearDatabase(A.Connessione));
             Assert.Empty(A.Leggi("SELECT Id FROM Articoli"));
             Assert.False(DBObject_Utils.RemoveTables(A.Connessione));

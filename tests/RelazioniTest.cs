@@ -6,7 +6,7 @@ using Xunit;
 
 public class RelazioniTest
 {
-    static Ordine NuovoOrdine()
+    internal static Ordine NuovoOrdine()
     {
         var Etichetta = new Etichetta { Nome = "urgente" };
         var Promozione = new Promozione { Nome = "estate" };

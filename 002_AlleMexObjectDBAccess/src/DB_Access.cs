@@ -1641,17 +1641,18 @@ namespace AlleMex.ObjectDBAccess
               (Attributo = DBObject.ContieneTipo(Attributi2, typeof(RelazioneN_MAttribute))) == null)
               continue;
 
-            // Fields with a 1-1 relation clear their target rows. For any other relation,
-            // ClearRelazione1_N is tried first and ClearRelazioneN_M only when it fails, and both
-            // get the attribute cast to their own type.
+            // Each relation is cleared by the method of its own kind: 1-1 target rows, 1-N
+            // children, N-M bridge table.
             if (Attributo.GetType() == typeof(Relazione1_1Attribute))
               {
               if (!ClearRelazione1_1((Relazione1_1Attribute)Attributo, TabellaSorgente, SelectSorgente, TipoAttuale,
                 InfoAttributo)) return false;
               }
-            else if (!ClearRelazione1_N((Relazione1_NAttribute)Attributo, TabellaSorgente, SelectSorgente, TipoAttuale))
+            else if (Attributo.GetType() == typeof(Relazione1_NAttribute) &&
+              !ClearRelazione1_N((Relazione1_NAttribute)Attributo, TabellaSorgente, SelectSorgente, TipoAttuale))
               return false;
-            else if (!ClearRelazioneN_M((RelazioneN_MAttribute)Attributo, TipoAttuale))
+            else if (Attributo.GetType() == typeof(RelazioneN_MAttribute) &&
+              !ClearRelazioneN_M((RelazioneN_MAttribute)Attributo, TipoAttuale))
               return false;
             }
           }
