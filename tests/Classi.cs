@@ -104,3 +104,22 @@ public class Ordine : DBObject
         return true;
     }
 }
+
+// A department that refers to its head, with staff that refer back to the department.
+[Tabella("Reparti")]
+public class Reparto : DBObject
+{
+    [RelazioneN_1("Responsabile", "IdResponsabile")]
+    public Cliente Responsabile;
+    [Relazione1_N("Addetti", typeof(Addetto), "Nome", "IdReparto")]
+    public List<Addetto> Addetti = new List<Addetto>();
+}
+
+[Tabella("Addetti")]
+public class Addetto : DBObject
+{
+    [Campo("Nome", SizeCampo = 30)]
+    public string Nome = "";
+    [RelazioneN_1("Reparto", "IdReparto")]
+    public Reparto Reparto;
+}

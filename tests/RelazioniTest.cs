@@ -88,6 +88,20 @@ public class RelazioniTest
 
             Assert.True(DBObject.Cancellazione(typeof(Cliente), Cliente.Id));
             Assert.Empty(A.Leggi("SELECT Id FROM Clienti"));
+
+            // A chain that comes back on itself: the department refers to its head, its staff to it.
+            var Capo = new Cliente { Nome = "Bianchi" };
+            var Reparto = new Reparto { Responsabile = Capo };
+            Reparto.Addetti.Add(new Addetto { Nome = "Verdi" });
+            Assert.True(Capo.Salva() && Reparto.Salva());
+            Assert.Equal(new object[] { Reparto.Id }, A.Leggi("SELECT IdReparto FROM Addetti"));
+            var Letto = new Reparto();
+            Assert.True(Letto.Carica(Reparto.Id));
+            Assert.Same(Letto, Assert.Single(Letto.Addetti).Reparto);
+            Vincoli = DBObject_Utils.GetVincoli(A.Connessione, Capo);
+            Assert.Equal(new[] { "Reparto", "Addetto" }, Vincoli.Select(v => v.GetType().Name));
+            Testi = Finestre.Rispondi(() => Assert.False(Capo.Cancella()));
+            Assert.Contains("Oggetto di tipo='Addetto'", Assert.Single(Testi));
         }
     }
 

@@ -3267,9 +3267,10 @@ namespace AlleMex.ObjectDBAccess
                 {
                     Lista = new List<DBObject>();
                     Lista.Add( OggettoRicorsivo );
-                    // The loop ends only when no further blocker is found; a cycle between objects
-                    // would keep it going.
-                    while( ( OggettoRicorsivo = VerificaCancellazioneRicorsiva( StringaDiConnessione, OggettoRicorsivo, true, ref IsVincoliFree ) ) != null )
+                    // The loop ends when no further blocker is found, or when the chain comes back
+                    // to an object already in it.
+                    while( ( OggettoRicorsivo = VerificaCancellazioneRicorsiva( StringaDiConnessione, OggettoRicorsivo, true, ref IsVincoliFree ) ) != null &&
+                      !Lista.Concat( new[] { Oggetto } ).Any( O => O.GetType() == OggettoRicorsivo.GetType() && O.Id == OggettoRicorsivo.Id ) )
                     { Lista.Add( OggettoRicorsivo ); }
                 }
                 return Lista;

@@ -32,6 +32,9 @@ namespace AlleMex.ObjectDBAccess
     private DbTransaction Transazione;
     internal cErrori Errori = new cErrori(null);
     private cTipoDatabase.eTipoDatabase TipoDatabase = cTipoDatabase.eTipoDatabase.Access;
+    // The objects whose Carica is under way. A 1-1 or N-1 relation back to one of them gets that
+    // object instead of loading it again.
+    private List<DBObject> InCaricamento = new List<DBObject>();
       /// <summary>
       /// Istanzia un oggetto in grado di accedere ai dati attraverso l'utilizzo del DataBase specificato
       /// </summary>
@@ -150,9 +153,13 @@ namespace AlleMex.ObjectDBAccess
 
           // The loop follows the chain upward: each referring object found is checked in turn for
           // objects that refer to it, now including one-to-many links. The loop ends when a level
-          // finds no referrer or that object fails to load.
-          while ((OggettoInErrore = VerificaCancellazioneRicorsiva(OggettoInErrore, true, ref IsVincoliFree)) != null)
+          // finds no referrer, that object fails to load, or the chain comes back to an object
+          // already in it.
+          var Catena = new List<DBObject> { Oggetto, OggettoInErrore };
+          while ((OggettoInErrore = VerificaCancellazioneRicorsiva(OggettoInErrore, true, ref IsVincoliFree)) != null &&
+            !Catena.Any(O => O.GetType() == OggettoInErrore.GetType() && O.Id == OggettoInErrore.Id))
             {
+            Catena.Add(OggettoInErrore);
             nomeClasse = DBObject_Utils.GetNomeClasse(OggettoInErrore.GetType());
             if (string.IsNullOrEmpty(nomeClasse))
               nomeClasse = OggettoInErrore.GetType().Name;
@@ -924,6 +931,7 @@ namespace AlleMex.ObjectDBAccess
             {
             // _Id is set directly, not through Id, before the fields are read.
             Oggetto._Id = Id;
+            InCaricamento.Add(Oggetto);
             if (!Carica(Oggetto, Records[0], TipoDaSalvare))
               {
               Ok = false;
@@ -952,6 +960,7 @@ namespace AlleMex.ObjectDBAccess
         }
       finally
         {
+        InCaricamento.Remove(Oggetto);
         if (Ok) Oggetto._Modificato = false;
         if (DB != null)
           DB.Dispose();
@@ -2873,6 +2882,13 @@ namespace AlleMex.ObjectDBAccess
         {
         // Id 0 means no related object; the field is left as it is.
         if (Id == 0) return true;
+
+        FieldInfo = InCaricamento.Find(O => O.Id == Id && InfoAttributo.FieldType.IsInstanceOfType(O));
+        if (FieldInfo != null)
+          {
+          InfoAttributo.SetValue(Oggetto, FieldInfo);
+          return true;
+          }
 
         // An existing instance in the field is reused and reloaded; a new one is created only when
         // the field is null.
