@@ -122,6 +122,12 @@ public class RelazioniTest
             Assert.Equal(2, A.Leggi("SELECT Id FROM Etichette").Count);
             Assert.Single(Finestre.Rispondi(() => Assert.True(E.Cancella()), System.Windows.Forms.DialogResult.Yes));
             Assert.Single(A.Leggi("SELECT Id FROM Etichette"));
+
+            // An order that no longer loads, since its customer is gone, is still deleted.
+            O = NuovoOrdine();
+            Assert.True(O.Salva() && DBObject.Cancellazione(typeof(Cliente), O.Cliente.Id));
+            Assert.True(DBObject.Cancella(typeof(Ordine), O.Id));
+            Assert.Empty(A.Leggi("SELECT Id FROM Ordini"));
         }
     }
 

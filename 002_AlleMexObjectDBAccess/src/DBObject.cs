@@ -909,8 +909,12 @@ namespace AlleMex.ObjectDBAccess
                 else
                     if (((DBObject)Ogg).Carica(Id) == false)
                     {
+                        // The delete runs in the transaction opened above, so it is committed here.
                         ((DBObject)Ogg).Id = Id;
-                        return ((DBObject)Ogg).Cancellazione(true);
+                        var EsitoCancellazione = ((DBObject)Ogg).Cancellazione(true);
+                        if (EsitoCancellazione && ((DBObject)Ogg).Transazione != null)
+                            ((DBObject)Ogg).Transazione.Commit();
+                        return EsitoCancellazione;
                     }
 
                 // This runs the constraint check and, when the Richiesta bit is set, the prompt.
