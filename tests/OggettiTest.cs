@@ -15,6 +15,10 @@ public class OggettiTest
             Assert.True(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
             A.Leggi("ALTER TABLE Articoli DROP COLUMN Quantita");
             Assert.False(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
+            // A save that cannot write every field leaves the object to be saved.
+            var Art = new Articolo { Descrizione = "Vite" };
+            Assert.False(Art.Salva());
+            Assert.True(Art.Modificato);
             Assert.True(DBObject_Utils.CreaAggiornaDatabase(A.Connessione, ""));
             Assert.True(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
             Assert.Contains("Quantita", A.Leggi("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME='Articoli'"));

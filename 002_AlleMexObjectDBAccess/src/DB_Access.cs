@@ -3822,11 +3822,17 @@ namespace AlleMex.ObjectDBAccess
 
             try
               {
-              if (!DB.EseguiComando()) return false;
+              if (!DB.EseguiComando())
+                {
+                Ok = false;
+                return false;
+                }
               }
             catch (Exception ex)
               {
               Errori.Errore(Oggetto, 37, ex.Message, eTipoMessaggi.Critici);
+              Ok = false;
+              return false;
               }
 
             if (!DB.HasRows || !DB.Risultati.Read()) Inserimento = true;
@@ -3936,6 +3942,7 @@ namespace AlleMex.ObjectDBAccess
             string stringaDiErrori = "Errore: nella tabella '" + GetNomeTabella(TipoDaSalvare);
             stringaDiErrori = stringaDiErrori + "' non è definito il campo: '" + NomeCampo + "'";
             Errori.Errore(Oggetto, 111, stringaDiErrori, eTipoMessaggi.Debug);
+            Ok = false;
             return false;
             }
           else
@@ -4037,6 +4044,7 @@ namespace AlleMex.ObjectDBAccess
               }
 
             Errori.Errore(Oggetto, 38, ex.Message, eTipoMessaggi.Critici);
+            Ok = false;
             return false;
             }
           }
