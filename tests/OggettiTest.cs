@@ -106,6 +106,7 @@ public class OggettiTest
             var Dizionario = new Dictionary<int, ArticoloSpeciale>();
             Assert.True(DBObject_Utils.LeggiTabella(A.Connessione, typeof(ArticoloSpeciale), Dizionario));
             Assert.Equal("Bullone", Dizionario[3].Descrizione);
+            Assert.False(DBObject_Utils.LeggiTabella(A.Connessione, typeof(ArticoloSpeciale), Dizionario));
 
             var Derivati = new List<ArticoloSpeciale>();
             Assert.True(DBObject_Utils.LeggiTabella(A.Connessione, typeof(ArticoloSpeciale), Derivati, new[] { new cFilter("Id", "=", 1) }));

@@ -828,7 +828,7 @@ namespace AlleMex.ObjectDBAccess
                 OnOggettoLetto(true);
 
               // The dictionary is keyed by Id; a repeated Id throws, and that exception makes the
-              // method return true.
+              // method return false.
               Dizionario.Add(Ogg.Id, Ogg);
               }
             }
@@ -862,7 +862,7 @@ namespace AlleMex.ObjectDBAccess
         }
       catch (Exception)
         {
-        return true;
+        return false;
         }
       finally
         {
