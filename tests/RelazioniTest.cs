@@ -156,6 +156,9 @@ public class RelazioniTest
             var Altra = new Ordine();
             Assert.True(DBObject.Copia(O, Altra));
             Assert.Equal(7, Altra.Numero);
+            O.Promozioni = null;
+            Assert.True(DBObject.Copia(O, Altra));
+            Assert.Null(Altra.Promozioni);
         }
     }
 

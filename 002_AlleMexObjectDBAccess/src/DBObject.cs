@@ -1675,7 +1675,8 @@ namespace AlleMex.ObjectDBAccess
                         {
                             try
                             {
-                                nuovaClasse = Activator.CreateInstance(Tipo, Parametri);
+                                // Each parameter gets its default value: null, or zero for a value type.
+                                nuovaClasse = CostruttoriDisponibili[0].Invoke(new object[Parametri.Length]);
                             }
                             catch (Exception)
                             {
@@ -1847,7 +1848,8 @@ namespace AlleMex.ObjectDBAccess
                                 else
                                 {
                                     var New = CreaOggetto(item.GetType());
-                                    Copia(item, New);
+                                    if (!Copia(item, New))
+                                        return false;
                                     Dest.Add(New);
                                 }
                             }
@@ -1855,7 +1857,13 @@ namespace AlleMex.ObjectDBAccess
                     }
                     else if (Item.FieldType.GetInterface("IDictionary") != null)
                     {
-                        // Keys are reused as they are; only the values are copied.
+                        // Keys are reused as they are; only the values are copied. A null source
+                        // makes the destination null, as for lists.
+                        if (Item.GetValue(pSorgente) == null)
+                        {
+                            Item.SetValue(pDestinazione, null);
+                            return true;
+                        }
                         var Dest = (IDictionary)Item.GetValue(pDestinazione);
                         if (Dest == null)
                         {
@@ -1991,7 +1999,8 @@ namespace AlleMex.ObjectDBAccess
                                 if (item.GetType().IsValueType == false && item.GetType() != typeof(string))
                                 {
                                     var New = CreaOggetto(item.GetType());
-                                    Copia(item, New);
+                                    if (!Copia(item, New))
+                                        return false;
                                     Dest.Add(New);
                                 }
                                 else if (item.GetType().IsSubclassOf(typeof(DBObject)) == false)
@@ -2138,7 +2147,7 @@ namespace AlleMex.ObjectDBAccess
                 Txt += "\rTipo di pSorgente: " + pSorgente.GetType()?.ToString();
                 Txt += "\rTipo di pDestinazione: " + pDestinazione.GetType()?.ToString();
                 Txt += "\rTipo: " + Tipo.Name;
-                Txt += "\rAttributo che ha causato l'eccezione: " + Info.Name;
+                Txt += "\rAttributo che ha causato l'eccezione: " + Info?.Name;
                 Txt += "\r\rEccezione: " + ex.Message;
                 if (DBObject_Utils.IsChiamataInterna())
                     throw new Exception(Key.ToString() + " - " + Txt);
