@@ -17,6 +17,10 @@ public class Articolo : DBObject
     public bool Attivo;
     [Campo("Data")]
     public DateTime Data = new DateTime(2024, 5, 1);
+    [Campo("Classe")]
+    public char Classe = 'A';
+    [Campo("Marca")]
+    public string Marca = "";
 
     public int Salvataggi;
     public override bool PostSalvataggio()

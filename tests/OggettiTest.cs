@@ -13,7 +13,9 @@ public class OggettiTest
         using (var A = new Archivio())
         {
             Assert.True(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
+            Assert.Equal(new object[] { "nvarchar(255)" }, A.Leggi("SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME='Articoli' AND COLUMN_NAME='Marca'"));
             A.Leggi("ALTER TABLE Articoli DROP COLUMN Quantita");
+            A.Leggi("ALTER TABLE Articoli DROP COLUMN Classe");
             Assert.False(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
             // A save that cannot write every field leaves the object to be saved.
             var Art = new Articolo { Descrizione = "Vite" };
@@ -22,6 +24,7 @@ public class OggettiTest
             Assert.True(DBObject_Utils.CreaAggiornaDatabase(A.Connessione, ""));
             Assert.True(DBObject_Utils.IsAggiornatoDatabase(A.Connessione, ""));
             Assert.Contains("Quantita", A.Leggi("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME='Articoli'"));
+            Assert.Contains("Classe", A.Leggi("SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME='Articoli'"));
         }
     }
 

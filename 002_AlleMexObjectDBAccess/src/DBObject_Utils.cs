@@ -1869,7 +1869,7 @@ namespace AlleMex.ObjectDBAccess
         {
             DB_AccessBase DB = null;
 
-            var NomeTipoDba = GetDBType_SqlServer( Colonna.Tipo, Colonna.Size );
+            var NomeTipoDba = GetDBType_SqlServerCE( Colonna.Tipo, Colonna.Size );
             if( string.IsNullOrEmpty( NomeTipoDba ) )
             { return false; }
 
@@ -2391,9 +2391,9 @@ namespace AlleMex.ObjectDBAccess
                     {
                         Campo.Nome = ( ( CampoAttribute )Att ).NomeCampo;
                         Campo.Tipo = FI.FieldType;
-                        // Unlike the Access and SQL Server paths, a string with size 0 is not
-                        // widened here, so it maps to nvarchar(0).
                         Campo.Size = ( ( CampoAttribute )Att ).SizeCampo;
+                        if( Campo.Tipo == typeof( System.String ) && Campo.Size == 0 ) // CORREZIONE AUTOMATICA PER CAMPI 'string' senza campi SizeCampo definito.
+                        { Campo.Size = 255; }
                         Campo.NotNull = ( ( CampoAttribute )Att ).NotNull;
                     }
                     else if( ( Att = DBObject.ContieneTipo( Attributi, typeof( Relazione1_1Attribute ) ) ) != null )
@@ -2528,6 +2528,7 @@ namespace AlleMex.ObjectDBAccess
                         Campo.Size = ( ( CampoAttribute )Att ).SizeCampo;
                         if( Campo.Tipo == typeof( System.String ) && Campo.Size == 0 ) // CORREZIONE AUTOMATICA PER CAMPI 'string' senza campi SizeCampo definito.
                         { Campo.Size = 255; }
+                        Campo.NotNull = ( ( CampoAttribute )Att ).NotNull;
                     }
                     else if( ( Att = DBObject.ContieneTipo( Attributi, typeof( Relazione1_1Attribute ) ) ) != null )
                     {
@@ -2568,9 +2569,8 @@ namespace AlleMex.ObjectDBAccess
                     else
                     {
                         var NomeTipoDba = GetDBType_SqlServer( Campo.Tipo, Campo.Size );
-                        // GetDBType_SqlServer returns "" for unknown types, never null, so this
-                        // check does not stop an empty type from reaching the statement.
-                        if( NomeTipoDba == null )
+                        // GetDBType_SqlServer returns "" for unknown types.
+                        if( string.IsNullOrEmpty( NomeTipoDba ) )
                         { return false; }
 
                         DB.Comando.CommandText += Campo.Nome + " " + NomeTipoDba;
