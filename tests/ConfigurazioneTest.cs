@@ -25,6 +25,8 @@ public class ConfigurazioneTest
         Assert.Equal(eTipoMessaggi.Debug, cSetup.TipoMessaggi);
         Assert.IsType<System.Data.SqlServerCe.SqlCeCommand>(new DB_AccessBase().Comando);
         cSetup.StringaDiConnessione = "DSN=Archivio";
-        Assert.IsType<System.Data.Odbc.OdbcCommand>(new DB_AccessBase().Comando);
+        var Odbc = new DB_AccessBase();
+        Assert.IsType<System.Data.Odbc.OdbcCommand>(Odbc.Comando);
+        Assert.True(Odbc.AddParametro("Id", typeof(int), 1));
     }
 }

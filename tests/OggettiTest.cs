@@ -205,6 +205,15 @@ public class OggettiTest
                 Assert.True(DB.EseguiComando() && DB.HasRows && DB.Risultati.Read());
                 Assert.Equal("Dado", DB.Risultati["Descrizione"]);
                 Assert.False(DB.Risultati.Read());
+                DB.ChiudiComando();
+
+                A.Leggi("CREATE TABLE Foto (Id int, Immagine image)");
+                A.Leggi("INSERT INTO Foto (Id) VALUES (1)");
+                DB.Comando.CommandText = "UPDATE Foto SET ";
+                Assert.True(DB.AddValoreUpdate("Immagine", typeof(System.Drawing.Bitmap), new System.Drawing.Bitmap(2, 2)));
+                Assert.True(DB.EseguiComando());
+                var Dati = Assert.IsType<byte[]>(Assert.Single(A.Leggi("SELECT Immagine FROM Foto")));
+                Assert.Equal(2, System.Drawing.Image.FromStream(new System.IO.MemoryStream(Dati)).Width);
 
                 Assert.False(DB.AddParametro("Prezzo", typeof(decimal), 1m));
             }

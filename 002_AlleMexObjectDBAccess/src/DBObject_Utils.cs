@@ -777,7 +777,7 @@ namespace AlleMex.ObjectDBAccess
                             // Rows are deleted table by table in list order. Related tables can
                             // therefore make a delete fail and stop the loop, leaving the earlier
                             // tables already emptied.
-                            DB.Comando.CommandText = "DELETE " + NomeTabella;
+                            DB.Comando.CommandText = "DELETE FROM " + NomeTabella;
                             if( !DB.EseguiComando() )
                             { return false; }
                             // Closes the previous command before the command text is reused for

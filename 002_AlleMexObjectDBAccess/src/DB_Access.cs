@@ -3637,6 +3637,8 @@ namespace AlleMex.ObjectDBAccess
                           Campi = Campi + "`" + NomeCampo + "`";
                           break;
 
+                        case cTipoDatabase.eTipoDatabase.SQLServer:
+                        case cTipoDatabase.eTipoDatabase.SQLServer_File:
                         case cTipoDatabase.eTipoDatabase.SQLServerCE:
                           Campi += NomeCampo;
                           break;

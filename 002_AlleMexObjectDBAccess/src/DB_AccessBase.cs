@@ -423,10 +423,10 @@ namespace AlleMex.ObjectDBAccess
                     }
                     break;
                case cTipoDatabase.eTipoDatabase.SQLServerCE:
-                    // On SQL Server CE, strings and dates get a typed parameter. Any other value
-                    // gets an untyped parameter, so the provider infers its type, and a null
+                    // On SQL Server CE, strings, dates and images get a typed parameter. Any other
+                    // value gets an untyped parameter, so the provider infers its type, and a null
                     // Valore throws here.
-                    if (Valore.GetType() == typeof(string) || Valore.GetType() == typeof(DateTime))
+                    if (Valore.GetType() == typeof(string) || Valore.GetType() == typeof(DateTime) || Valore is Image)
                     {                        
                         Comando.CommandText += NomeCampo + " = @" + NomeParametro;
                         return AddParametro(NomeParametro, Valore.GetType(), Valore);
@@ -441,6 +441,10 @@ namespace AlleMex.ObjectDBAccess
                     }
                     
                     break;
+                case cTipoDatabase.eTipoDatabase.SQLServer_File:
+                case cTipoDatabase.eTipoDatabase.SQLServer:
+                    Comando.CommandText += NomeCampo + " = @" + NomeParametro;
+                    return AddParametro(NomeParametro, Valore == null ? Tipo : Valore.GetType(), Valore);
 
             }
             return true;
@@ -456,12 +460,19 @@ namespace AlleMex.ObjectDBAccess
         /// <returns></returns>
         public bool AddParametro(string NomeParametro, Type TipoParametro, object ValoreParametro)
         {
-            // Chooses the provider-specific builder. The Access branch casts to OleDbCommand, so
-            // an ODBC command fails here and only the catch-free cast exception reaches the
-            // caller.
+            // Chooses the provider-specific builder. An Access database reached through ODBC
+            // gets an untyped parameter, with an image sent as its bytes.
             switch (TipoDatabase)
             {
                 case cTipoDatabase.eTipoDatabase.Access:
+                    if (Comando is System.Data.Odbc.OdbcCommand)
+                    {
+                        DbParameter Parametro = Comando.CreateParameter();
+                        Parametro.ParameterName = NomeParametro;
+                        Parametro.Value = (ValoreParametro is Image ? ImageToDB((Image)ValoreParametro) : ValoreParametro) ?? Convert.DBNull;
+                        Comando.Parameters.Add(Parametro);
+                        return true;
+                    }
                     return AddParametro_Access(TipoParametro, NomeParametro, ValoreParametro, (System.Data.OleDb.OleDbCommand) Comando);
                 case cTipoDatabase.eTipoDatabase.SQLServer_File:
                 case cTipoDatabase.eTipoDatabase.SQLServer:
@@ -519,13 +530,16 @@ namespace AlleMex.ObjectDBAccess
 
                         // If saving the original image fails, a copied Bitmap is saved instead,
                         // using the same format choice.
-                        if (codecInfo == null)
+                        using (var Copia = new Bitmap(image))
                         {
-                            new Bitmap(image).Save(Memory, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        }
-                        else
-                        {
-                            new Bitmap(image).Save(Memory, image.RawFormat);
+                            if (codecInfo == null)
+                            {
+                                Copia.Save(Memory, System.Drawing.Imaging.ImageFormat.Jpeg);
+                            }
+                            else
+                            {
+                                Copia.Save(Memory, image.RawFormat);
+                            }
                         }
 
                     }
@@ -589,9 +603,9 @@ namespace AlleMex.ObjectDBAccess
                         Parametro = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.Double);
                         Comando.Parameters.Add(Parametro).Value = ValoreParametro;
                         break;
-                    // A TimeSpan is declared as an Integer parameter here.
+                    // A TimeSpan is declared as a time parameter here.
                     case "TimeSpan":
-                        Parametro = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.Integer);
+                        Parametro = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.DBTime);
                         Comando.Parameters.Add(Parametro).Value = ValoreParametro;
                         break;
                     case "char":
@@ -714,9 +728,8 @@ namespace AlleMex.ObjectDBAccess
                 switch (Tipo.Name)
                 {              
                     case "DateTime":
-                        // A DateTime is sent as SqlDbType.Date, so the time of day is not carried
-                        // by this parameter.
-                        Parametro = new System.Data.SqlClient.SqlParameter(NomeParametro, System.Data.SqlDbType.Date);
+                        // A DateTime is sent as SqlDbType.DateTime, so the time of day is kept.
+                        Parametro = new System.Data.SqlClient.SqlParameter(NomeParametro, System.Data.SqlDbType.DateTime);
                         Comando.Parameters.Add(Parametro).Value = ValoreParametro;
                         break;
                     case "Single":
