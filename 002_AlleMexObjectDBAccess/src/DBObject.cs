@@ -270,10 +270,10 @@ namespace AlleMex.ObjectDBAccess
                 // Verifica se l'oggetto che memorizza le modifiche nelle Sotteclassi è un 'IDBObject_Generici'
                 if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)))
                 {
-                    // A null container field makes this throw; the catch logs error 137 and the
-                    // call returns false.
+                    // A null container field has no flag to set.
                     var Contenitore = (IDBObject_Generici)InfoAttributo.GetValue(Oggetto);
-                    Contenitore.Modificato = Value;
+                    if (Contenitore != null)
+                        Contenitore.Modificato = Value;
                 }
 
                 // An IDBObject_Generici container must also implement IList or IDictionary.
@@ -461,7 +461,7 @@ namespace AlleMex.ObjectDBAccess
                     InfoDestinazione[nC] = Oggetto.GetAttributo(Relazione.TipoDestinazione, eTipoDato.TD_Campo, Relazione.ListaCollegamenti[nC].CampoDestinazione);
                 }
                 if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)))
-                    if (((IDBObject_Generici)InfoAttributo.GetValue(Oggetto)).Modificato)
+                    if (((IDBObject_Generici)InfoAttributo.GetValue(Oggetto))?.Modificato == true)
                         return true;
 
                 if (InfoAttributo.FieldType.GetInterface("IList") != null)
@@ -759,14 +759,14 @@ namespace AlleMex.ObjectDBAccess
                 // per ogni classe
                 foreach (var Tipo in Esito)
                 {
-                    // This adds every ancestor between a listed type and DBObject that is not
-                    // itself listed, whether active or not.
+                    // This adds, once, every ancestor between a listed type and DBObject that is
+                    // not itself listed, whether active or not.
                     Type TipoFiglio = Tipo;
                     Type TipoPadre = null;
                     TipoPadre = TipoFiglio.BaseType;
                     while (TipoPadre != typeof(DBObject))
                     {
-                        if (!Esito.Contains(TipoPadre))
+                        if (!Esito.Contains(TipoPadre) && !SublimitatoreClassiDaEliminare.Contains(TipoPadre))
                         {
                             SublimitatoreClassiDaEliminare.Add(TipoPadre);
                         }

@@ -3551,7 +3551,7 @@ namespace AlleMex.ObjectDBAccess
                     {
                         var ValoreCampoAttributo = ( CampoAttribute )AttributoClasse[0];
                         if( ValoreCampoAttributo.NomeCampo.ToUpper() == NomeCampo.ToUpper() )
-                        { return ValoreAttributo.GetType(); }
+                        { return ValoreAttributo.FieldType; }
                     }
 
                     AttributoClasse = ValoreAttributo.GetCustomAttributes( typeof( Relazione1_1Attribute ), false );

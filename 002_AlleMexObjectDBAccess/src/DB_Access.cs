@@ -1161,10 +1161,8 @@ namespace AlleMex.ObjectDBAccess
           DatiImmagine = (byte[])V;
           }
 
-        using (System.IO.MemoryStream MS2 = new System.IO.MemoryStream(DatiImmagine, false))
-          {
-          ImmagineDaRestituire = Image.FromStream(MS2, true);
-          }
+        // The image reads from its stream for as long as it lives, so the stream stays open.
+        ImmagineDaRestituire = Image.FromStream(new System.IO.MemoryStream(DatiImmagine, false), true);
         return ImmagineDaRestituire;
         }
       catch (Exception ex)
@@ -1201,8 +1199,8 @@ namespace AlleMex.ObjectDBAccess
         if (Convert.IsDBNull(DR[Campo]))
           return null;
 
-        MS = new System.IO.MemoryStream((byte[])DR[Campo], true);
-        return Image.FromStream(MS, true, true);
+        // The image reads from its stream for as long as it lives, so the stream stays open.
+        return Image.FromStream(new System.IO.MemoryStream((byte[])DR[Campo], true), true, true);
         }
       catch (Exception ex)
         {
@@ -1761,8 +1759,8 @@ namespace AlleMex.ObjectDBAccess
         string SelectDaCancellare = "SELECT " + NomeTabellaInternaCoinvolta + ".Id FROM " + TabellaDestinazione +
           " WHERE " + NomeCampoDestinazione + " IN (SELECT " + Relazione.ListaCollegamenti[0].CampoSorgente?.ToString() +
           " FROM " + TabellaSorgente + " WHERE Id IN (" + SelectSorgente + "))";
-        // The result of the recursive clear is not checked here; the delete below runs anyway.
-        ClearRicorsivo(TabellaDestinazione, SelectDaCancellare, Relazione.TipoDestinazione);
+        if (!ClearRicorsivo(TabellaDestinazione, SelectDaCancellare, Relazione.TipoDestinazione))
+          return false;
 
         if (TabellaDestinazione.ToUpper() == NomeTabellaInternaCoinvolta.ToUpper())
           {
@@ -3354,11 +3352,11 @@ namespace AlleMex.ObjectDBAccess
 
         // For containers implementing IDBObject_Generici, the container's PreSalvataggio runs
         // before any item is saved. Its Modificato flag is cleared only after all items were
-        // saved.
+        // saved. A null container is saved as empty.
         if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)))
           {
           IDBObject_Generici Generici = (IDBObject_Generici)Activator.CreateInstance(InfoAttributo.FieldType);
-          ((IDBObject_Generici)InfoAttributo.GetValue(Oggetto)).PreSalvataggio();
+          ((IDBObject_Generici)InfoAttributo.GetValue(Oggetto))?.PreSalvataggio();
           }
 
         if (InfoAttributo.FieldType.GetInterface("IList") != null)
@@ -3418,7 +3416,7 @@ namespace AlleMex.ObjectDBAccess
           return false;
           }
 
-        if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)))
+        if (InfoAttributo.FieldType.GetInterfaces().Contains(typeof(IDBObject_Generici)) && InfoAttributo.GetValue(Oggetto) != null)
           {
           IDBObject_Generici Generici = (IDBObject_Generici)InfoAttributo.GetValue(Oggetto);
           if (Generici.GetType().GetInterface("IList") != null)

@@ -122,7 +122,7 @@ namespace AlleMex.ObjectDBAccess
 				else
 					MessageBox.Show("Test NON Riuscito");
 			}
-			catch (Exception) { }
+			catch (Exception) { MessageBox.Show("Test NON Riuscito"); }
 			finally
 			{
 				// The connection object is disposed even when opening it throws.
