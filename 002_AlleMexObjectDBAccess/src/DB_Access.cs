@@ -1199,8 +1199,12 @@ namespace AlleMex.ObjectDBAccess
         if (Convert.IsDBNull(DR[Campo]))
           return null;
 
-        // The image reads from its stream for as long as it lives, so the stream stays open.
-        return Image.FromStream(new System.IO.MemoryStream((byte[])DR[Campo], true), true, true);
+        MS = new System.IO.MemoryStream((byte[])DR[Campo], true);
+        var Immagine = Image.FromStream(MS, true, true);
+        // The image reads from its stream for as long as it lives, so finally closes the stream
+        // only when no image was made.
+        MS = null;
+        return Immagine;
         }
       catch (Exception ex)
         {
