@@ -123,7 +123,7 @@ namespace AlleMex.ObjectDBAccess
                 if (Inizializzata == true)
                     return true;
                 string CampoSorgente = GetCampoSorgente();
-                string CampoDestrinazione = GetCampoDestinazione();
+                string CampoDestinazione = GetCampoDestinazione();
                 // The table must exist before its columns can be created or updated.
                 if (DBObject_Utils.EsisteTabella(StringaDiConnessione,  Tabella_Relazione) == false)
                 {//CREA LA TABELLA
@@ -136,8 +136,8 @@ namespace AlleMex.ObjectDBAccess
                 if (DBObject_Utils.CreaAggiornaColonnaInTabella(StringaDiConnessione, Tabella_Relazione, ColonnaCampoSorgente) == false)
                     return false;
 
-                cColonna ColonnaDestenazione = new cColonna(CampoDestrinazione, typeof(int), 0, true);
-                if (DBObject_Utils.CreaAggiornaColonnaInTabella(StringaDiConnessione, Tabella_Relazione, ColonnaDestenazione) == false)
+                cColonna ColonnaDestinazione = new cColonna(CampoDestinazione, typeof(int), 0, true);
+                if (DBObject_Utils.CreaAggiornaColonnaInTabella(StringaDiConnessione, Tabella_Relazione, ColonnaDestinazione) == false)
                     return false;
 
                 // Without an extra type the bridge table holds only the two keys, so setup ends
@@ -152,10 +152,8 @@ namespace AlleMex.ObjectDBAccess
                     // Fields rejected by this check add no column to the bridge table.
                     if (DBObject.IsValidoAttributo(FieldInfo, _TipoOggettoExtra) == false)
                         continue;
-                    object tipo = DBObject.ContieneTipo(FieldInfo.GetCustomAttributes(false), typeof(CampoAttribute));
-                    if (tipo != null)
+                    if (DBObject.ContieneTipo(FieldInfo.GetCustomAttributes(false), typeof(CampoAttribute)) is CampoAttribute Attributo)
                     {
-                        CampoAttribute Attributo = (CampoAttribute)tipo;
                         cColonna Colonna = new cColonna(Attributo.NomeCampo, FieldInfo.FieldType,Attributo.SizeCampo, Attributo.NotNull);
                         // Extra columns are only added, unlike the key columns, which are created
                         // or updated.

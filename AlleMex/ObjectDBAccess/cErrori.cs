@@ -113,8 +113,8 @@ namespace AlleMex.ObjectDBAccess
             try
             {
                 // Frame 1 is whoever called Errore, so the assembly named is the caller's.
-                var props = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
-                A = Assembly.GetAssembly(props);
+                var TipoChiamante = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
+                A = Assembly.GetAssembly(TipoChiamante);
             }
             catch
             {
@@ -153,8 +153,8 @@ namespace AlleMex.ObjectDBAccess
 
             try
             {
-                var props = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
-                A = Assembly.GetAssembly(props);
+                var TipoChiamante = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
+                A = Assembly.GetAssembly(TipoChiamante);
             }
             catch
             {

@@ -90,8 +90,8 @@ namespace AlleMex.ObjectDBAccess
             {
                 // Frame 1 is the caller of Errore, so the assembly reported is the caller's, not
                 // this library's. Inlining can shift the frame.
-                var props = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
-                A = Assembly.GetAssembly(props);
+                var TipoChiamante = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
+                A = Assembly.GetAssembly(TipoChiamante);
             }
             catch
             {
@@ -127,8 +127,8 @@ namespace AlleMex.ObjectDBAccess
 
             try
             {
-                var props = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
-                A = Assembly.GetAssembly(props);
+                var TipoChiamante = new System.Diagnostics.StackFrame(1).GetMethod().DeclaringType;
+                A = Assembly.GetAssembly(TipoChiamante);
             }
             catch
             {
