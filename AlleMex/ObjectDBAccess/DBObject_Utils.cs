@@ -212,7 +212,6 @@ namespace AlleMex.ObjectDBAccess
         /// <returns></returns>
         private static bool CreaDatabase_Access( string StringaDiConnessione, string Prefisso )
         {
-            DB_AccessBase DB = null;
             try
             {
                 // The file path comes from the OLE DB Data Source. If the file already exists it
@@ -237,7 +236,6 @@ namespace AlleMex.ObjectDBAccess
                 cSetup.Errore( "DBObject_Utils", 2, e.ToString(), eTipoMessaggi.Debug );
                 return false;
             }
-            finally { if( DB != null ) { DB.Dispose(); } }
         }
 
         /// <summary>
@@ -661,15 +659,14 @@ namespace AlleMex.ObjectDBAccess
 
             try
             {
-                var F = new List<cInfoRelazione>();
-                F = GetRelazioni( TipoSorgente, TipoRelazione );
+                var F = GetRelazioni( TipoSorgente, TipoRelazione );
                 if( F == null || F.Count == 0 )
                 { return false; }
 
                 RelazioneAttribute Rel;
-                foreach( cInfoRelazione ACE in F )
+                foreach( cInfoRelazione InfoRelazione in F )
                 {
-                    Rel = ACE.Relazione;
+                    Rel = InfoRelazione.Relazione;
                     // For 1-1 and N-1 the target type is the field type. For 1-N and N-M it is the
                     // TipoDestinazione declared on the attribute. A target that is a subclass of
                     // the declared type also matches.
@@ -678,8 +675,8 @@ namespace AlleMex.ObjectDBAccess
                         // This reads InfoAttributo, which is set only for field-level relations,
                         // so a class-level 1-1 or N-1 entry would throw here and be logged as
                         // false.
-                        if( TipoDestinazione.IsSubclassOf( ACE.InfoAttributo.FieldType ) ||
-                            ACE.InfoAttributo.FieldType == TipoDestinazione )
+                        if( TipoDestinazione.IsSubclassOf( InfoRelazione.InfoAttributo.FieldType ) ||
+                            InfoRelazione.InfoAttributo.FieldType == TipoDestinazione )
                         { return true; }
                     }
                     else if( ( TipoRelazione & eTipoRelazione.TR_1_N ) != 0 && Rel.GetType() == typeof( Relazione1_NAttribute ) )
@@ -690,8 +687,8 @@ namespace AlleMex.ObjectDBAccess
                     }
                     else if( ( TipoRelazione & eTipoRelazione.TR_N_1 ) != 0 && Rel.GetType() == typeof( RelazioneN_1Attribute ) )
                     {
-                        if( TipoDestinazione.IsSubclassOf( ACE.InfoAttributo.FieldType ) ||
-                            ACE.InfoAttributo.FieldType == TipoDestinazione )
+                        if( TipoDestinazione.IsSubclassOf( InfoRelazione.InfoAttributo.FieldType ) ||
+                            InfoRelazione.InfoAttributo.FieldType == TipoDestinazione )
                         { return true; }
                     }
                     else if( ( TipoRelazione & eTipoRelazione.TR_N_M ) != 0 && Rel.GetType() == typeof( RelazioneN_MAttribute ) )
@@ -885,7 +882,6 @@ namespace AlleMex.ObjectDBAccess
         private static bool ClearDatabase_SqlServer( string StringaDiConnessione )
         {
             DB_AccessBase DB = null;
-            DB = null;
             try
             {
                 IList<string> ListaTabelle = new List<string>();
@@ -1079,7 +1075,7 @@ namespace AlleMex.ObjectDBAccess
             /// </summary>
             Nome = 2 + 1, // COLUMN_NAME
             Tipo = 10 + 1, // DATA_TYPE
-            MaxLengh = 12 + 1, // CHARACTER_MAXIMUM_LENGTH
+            MaxLength = 12 + 1, // CHARACTER_MAXIMUM_LENGTH
         }
 
         /// <summary>
@@ -1388,9 +1384,9 @@ namespace AlleMex.ObjectDBAccess
                         // comparison.
                         OleDbType TipoAccess = ( OleDbType )DR[( int )eTipoDataRow.Tipo];
                         OleDbType TipoOle = DB_AccessBase.ConvertDbType_Type_To_Ole( Colonna.Tipo );
-                        var tempObj = DR[( int )eTipoDataRow.MaxLengh];
+                        var MaxLunghezza = DR[( int )eTipoDataRow.MaxLength];
                         // Memo columns report a null maximum length, which is read as 0 here.
-                        int LunghezzaStringa = System.Convert.IsDBNull( tempObj ) ? 0 : System.Convert.ToInt32( tempObj );
+                        int LunghezzaStringa = System.Convert.IsDBNull( MaxLunghezza ) ? 0 : System.Convert.ToInt32( MaxLunghezza );
 
                         // Text-like columns are judged by length instead of exact type, since Jet
                         // may report a variant of the char type.
@@ -1625,7 +1621,7 @@ namespace AlleMex.ObjectDBAccess
         /// </summary>
         private static bool IsEnableChangeSizeCampo( FieldInfo FI, int SizeCampo )
         {
-            if( FI.FieldType == typeof( string ) || FI.FieldType == typeof( string ) )
+            if( FI.FieldType == typeof( string ) )
             {
                 if( SizeCampo != 0 && SizeCampo <= 255 )
                 { return true; }
@@ -2174,7 +2170,6 @@ namespace AlleMex.ObjectDBAccess
         /// </summary>
         private static bool EsisteTabella_SqlServerCE( string StringaDiConnessione, string NomeTabella )
         {
-            DB_AccessBase DB = null;
             var ListaTabelle = new List<string>();
             try
             {
@@ -2187,12 +2182,10 @@ namespace AlleMex.ObjectDBAccess
                 cSetup.Errore( "DBObject_Utils", 44, e.ToString(), eTipoMessaggi.Debug );
                 return false;
             }
-            finally { if( DB != null ) { DB.Dispose(); } }
         }
 
         private static bool EsisteTabella_SqlServer( string StringaDiConnessione, string NomeTabella )
         {
-            DB_AccessBase DB = null;
             var ListaTabelle = new List<string>();
             try
             {
@@ -2205,7 +2198,6 @@ namespace AlleMex.ObjectDBAccess
                 cSetup.Errore( "DBObject_Utils", 45, e.ToString(), eTipoMessaggi.Debug );
                 return false;
             }
-            finally { if( DB != null ) { DB.Dispose(); } }
         }
 
         /// <summary>
@@ -2242,11 +2234,10 @@ namespace AlleMex.ObjectDBAccess
                     // Setting DB to null stops the finally block from disposing a second time.
                     var DR = DB.Risultati.Cast<System.Data.IDataRecord>().ToList();
                     DB.Dispose(); DB = null;
-                    foreach( var DataRow in DR )
+                    foreach( var Record in DR )
                     {
                         // Column 0 is the only selected column.
-                        var Record = DataRow[0];
-                        Lista.Add( Record.ToString() );
+                        Lista.Add( Record[0].ToString() );
                     }
                 }
                 return true;
@@ -2287,11 +2278,8 @@ namespace AlleMex.ObjectDBAccess
                     Lista.Clear();
                     var DR = DB.Risultati.Cast<System.Data.IDataRecord>().ToList();
                     DB.Dispose(); DB = null;
-                    foreach( var DataRow in DR )
-                    {
-                        var Record = DataRow[0];
-                        Lista.Add( Record.ToString() );
-                    }
+                    foreach( var Record in DR )
+                    { Lista.Add( Record[0].ToString() ); }
                 }
                 return true;
             }
@@ -2608,16 +2596,16 @@ namespace AlleMex.ObjectDBAccess
         /// <returns></returns>        
         public static bool Clear( Type Tipo, string stringaDiConnessione = null, eTipoMessaggi tipoMessaggi = eTipoMessaggi.Nessuno )
         {
-            string Strk = stringaDiConnessione;
-            if( string.IsNullOrEmpty( Strk ) )
-            { Strk = cSetup.StringaDiConnessione; }
-            eTipoMessaggi Tipm = tipoMessaggi;
-            if( Tipm == eTipoMessaggi.Nessuno )
-            { Tipm = cSetup.TipoMessaggi; }
+            string StringaUsata = stringaDiConnessione;
+            if( string.IsNullOrEmpty( StringaUsata ) )
+            { StringaUsata = cSetup.StringaDiConnessione; }
+            eTipoMessaggi TipoMessaggiUsato = tipoMessaggi;
+            if( TipoMessaggiUsato == eTipoMessaggi.Nessuno )
+            { TipoMessaggiUsato = cSetup.TipoMessaggi; }
 
             try
             {
-                var DB = new DB_Access( Strk, Tipm );
+                var DB = new DB_Access( StringaUsata, TipoMessaggiUsato );
                 return DB.Clear( Tipo );
             }
             catch( Exception e )
@@ -3123,7 +3111,7 @@ namespace AlleMex.ObjectDBAccess
         public static string SceltaStringaDiConnessione( string StringaDiConnessione, bool CambioTipoDatabase = false )
         {
             string NomeArchivio = null;
-            string Stringak = "";
+            string NuovaStringa = "";
             try
             {
                 if( !CambioTipoDatabase )
@@ -3134,23 +3122,23 @@ namespace AlleMex.ObjectDBAccess
                             break;
                         case cTipoDatabase.eTipoDatabase.Access:
                             // The three flags are Access, SQL Server and Compact, in that order.
-                            SceltaArchivio( ref Stringak, ref NomeArchivio, true, false, false );
+                            SceltaArchivio( ref NuovaStringa, ref NomeArchivio, true, false, false );
                             break;
                         case cTipoDatabase.eTipoDatabase.SQLServerCE:
-                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, false, true );
+                            SceltaArchivio( ref NuovaStringa, ref NomeArchivio, false, false, true );
                             break;
                         case cTipoDatabase.eTipoDatabase.SQLServer_File:
-                            SceltaArchivio( ref Stringak, ref NomeArchivio, false, true, false );
+                            SceltaArchivio( ref NuovaStringa, ref NomeArchivio, false, true, false );
                             break;
                     }
                 }
                 else
-                { Stringak = FormSceltaArchivio.GetStringaDiConnessione( StringaDiConnessione, CambioTipoDatabase ); }
-                if( string.IsNullOrEmpty( Stringak ) )
+                { NuovaStringa = FormSceltaArchivio.GetStringaDiConnessione( StringaDiConnessione, CambioTipoDatabase ); }
+                if( string.IsNullOrEmpty( NuovaStringa ) )
                 { return null; }
 
-                cSetup.StringaDiConnessione = Stringak;
-                return Stringak;
+                cSetup.StringaDiConnessione = NuovaStringa;
+                return NuovaStringa;
             }
             catch( Exception )
             { return null; }
@@ -3290,7 +3278,7 @@ namespace AlleMex.ObjectDBAccess
             { return; }
 
             string M = "";
-            DBObject Tmp = null;
+            DBObject Vincolo = null;
             try
             {
                 string NomeOggetto = GetNomeClasse( Oggetto.GetType() );
@@ -3301,11 +3289,11 @@ namespace AlleMex.ObjectDBAccess
                 M += "\nDi seguito la catena degli oggetti che violano i Vincoli d'integrità:";
                 for( int i = 0; i < ListaVincoli.Count; i++ )
                 {
-                    Tmp = ListaVincoli[i];
-                    NomeOggetto = DBObject_Utils.GetNomeClasse( Tmp.GetType() );
+                    Vincolo = ListaVincoli[i];
+                    NomeOggetto = DBObject_Utils.GetNomeClasse( Vincolo.GetType() );
                     if( string.IsNullOrEmpty( NomeOggetto ) )
-                    { NomeOggetto = Tmp.GetType().Name; } // SE QUA TROVA IL NOME DELL'OGGETTO, ALLORA NON C'E' IL NOME DEFINITO NELL'ATTRIBUTO DELLA CLASSE
-                    M += "\n\nOggetto di tipo='" + NomeOggetto + "' con Id='" + Tmp.Id.ToString() + "' che usa l'elemento che si sta tentando di eliminare.";
+                    { NomeOggetto = Vincolo.GetType().Name; } // SE QUA TROVA IL NOME DELL'OGGETTO, ALLORA NON C'E' IL NOME DEFINITO NELL'ATTRIBUTO DELLA CLASSE
+                    M += "\n\nOggetto di tipo='" + NomeOggetto + "' con Id='" + Vincolo.Id.ToString() + "' che usa l'elemento che si sta tentando di eliminare.";
                 }
                 MessageBox.Show( M, "Informazione" );
             }
@@ -3327,7 +3315,7 @@ namespace AlleMex.ObjectDBAccess
           ref bool IsVincoliFree )
         {
             int Id = 0;
-            DBObject RecordoAggiornato = null;
+            DBObject OggettoVincolante = null;
             foreach( var CS in DBObject.GetDBClass( false ) )
             {
                 if( CS == Oggetto.GetType() || CS.IsSubclassOf( Oggetto.GetType() ) )
@@ -3339,19 +3327,18 @@ namespace AlleMex.ObjectDBAccess
                 // RelazioneN_1Attribute               
                 var FIArrayRel = DBObject_Utils.GetRelazioni( CS, eTipoRelazione.TR_All );
 
-                foreach( cInfoRelazione ACE in FIArrayRel )
+                foreach( cInfoRelazione InfoRelazione in FIArrayRel )
                 {
-                    eTipoRelazione Tr = ACE.Relazione.GetTipo();
-                    switch( Tr )
+                    switch( InfoRelazione.Relazione.GetTipo() )
                     {
                         case eTipoRelazione.TR_1_N:
                             // 1-N links are checked only after the first step, and only when
                             // Verificato is true.
                             if( Verificato )
                             {
-                                foreach( var C in ( ( Relazione1_NAttribute )ACE.Relazione ).ListaCollegamenti )
+                                foreach( var C in ( ( Relazione1_NAttribute )InfoRelazione.Relazione ).ListaCollegamenti )
                                 {
-                                    var TipoDestinazione = ( ( Relazione1_NAttribute )ACE.Relazione ).TipoDestinazione;
+                                    var TipoDestinazione = ( ( Relazione1_NAttribute )InfoRelazione.Relazione ).TipoDestinazione;
                                     if( TipoDestinazione == Oggetto.GetType() || Oggetto.GetType().IsSubclassOf( TipoDestinazione )
                                      || TipoDestinazione.IsSubclassOf( Oggetto.GetType() ) )
                                     {
@@ -3371,7 +3358,7 @@ namespace AlleMex.ObjectDBAccess
                                             if( DB.HasRows && DB.Risultati.Read() )
                                             {
                                                 Id = int.Parse( DB.Risultati["Id"].ToString() );
-                                                RecordoAggiornato = ( DBObject )Activator.CreateInstance( CS );
+                                                OggettoVincolante = ( DBObject )Activator.CreateInstance( CS );
                                                 // break leaves the link loop only. Later relations
                                                 // and classes keep searching and may replace the
                                                 // match.
@@ -3388,7 +3375,7 @@ namespace AlleMex.ObjectDBAccess
                             }
                             break;
                         case eTipoRelazione.TR_N_1:
-                            foreach( var C in ( ( RelazioneN_1Attribute )ACE.Relazione ).ListaCollegamenti )
+                            foreach( var C in ( ( RelazioneN_1Attribute )InfoRelazione.Relazione ).ListaCollegamenti )
                             {
                                 // The type of the source field decides whether this link points at
                                 // Oggetto's type, a base of it or a subclass of it.
@@ -3409,8 +3396,8 @@ namespace AlleMex.ObjectDBAccess
                                         if( DB.HasRows && DB.Risultati.Read() )
                                         {
                                             Id = int.Parse( DB.Risultati["Id"].ToString() );
-                                            RecordoAggiornato = ( DBObject )Activator.CreateInstance( CS );
-                                            RecordoAggiornato.Id = Id;
+                                            OggettoVincolante = ( DBObject )Activator.CreateInstance( CS );
+                                            OggettoVincolante.Id = Id;
                                             break;
                                         }
                                         continue;
@@ -3422,7 +3409,7 @@ namespace AlleMex.ObjectDBAccess
                             }
                             break;
                         case eTipoRelazione.TR_1_1:
-                            foreach( var C in ( ( Relazione1_1Attribute )ACE.Relazione ).ListaCollegamenti )
+                            foreach( var C in ( ( Relazione1_1Attribute )InfoRelazione.Relazione ).ListaCollegamenti )
                             {
                                 var TipoAttributo = GetTipoAttributoDaCampo( CS, C.CampoSorgente.ToString() );
                                 if( TipoAttributo == Oggetto.GetType() || Oggetto.GetType().IsSubclassOf( TipoAttributo )
@@ -3440,8 +3427,8 @@ namespace AlleMex.ObjectDBAccess
                                         if( DB.HasRows && DB.Risultati.Read() )
                                         {
                                             Id = int.Parse( DB.Risultati["Id"].ToString() );
-                                            RecordoAggiornato = ( DBObject )Activator.CreateInstance( CS );
-                                            RecordoAggiornato.Id = Id;
+                                            OggettoVincolante = ( DBObject )Activator.CreateInstance( CS );
+                                            OggettoVincolante.Id = Id;
                                             break;
                                         }
                                         continue;
@@ -3456,11 +3443,11 @@ namespace AlleMex.ObjectDBAccess
                 }
             }
             // A match with Id 0 is ignored, and a match that fails to load also gives null.
-            if( RecordoAggiornato != null && Id > 0 )
+            if( OggettoVincolante != null && Id > 0 )
             {
-                if( RecordoAggiornato.Carica( Id ) )
+                if( OggettoVincolante.Carica( Id ) )
                 {
-                    return RecordoAggiornato; // RITORNA L'OGGETTO E IL RELATIVO ID CHE VINCOLA L'OGGETTO.
+                    return OggettoVincolante; // RITORNA L'OGGETTO E IL RELATIVO ID CHE VINCOLA L'OGGETTO.
                 }
             }
             return null;
