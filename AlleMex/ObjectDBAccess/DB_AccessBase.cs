@@ -79,18 +79,12 @@ namespace AlleMex.ObjectDBAccess
         /// <param name="Transazione"></param>
         public DB_AccessBase(string StringaDiConnessione = null, eTipoMessaggi tipoMessaggi=eTipoMessaggi.Nessuno, DbConnection Connessione = null, DbTransaction Transazione = null)
         {
-            try
-            {
-                // Ownership is fixed here and never changes: a transaction or connection passed in
-                // stays the caller's job to commit, roll back, close and dispose.
-                this.GestiscoTransazione = Transazione == null;
-                this.GestiscoConnessione = Connessione == null;
-                this.Transazione = Transazione;
-                Inizializza(StringaDiConnessione, tipoMessaggi, Connessione);
-            } catch (Exception)
-            {
-                throw;
-            }
+            // Ownership is fixed here and never changes: a transaction or connection passed in
+            // stays the caller's job to commit, roll back, close and dispose.
+            this.GestiscoTransazione = Transazione == null;
+            this.GestiscoConnessione = Connessione == null;
+            this.Transazione = Transazione;
+            Inizializza(StringaDiConnessione, tipoMessaggi, Connessione);
         }
 
         private void Inizializza(string stringaDiConnessione, eTipoMessaggi TipoMessaggi, DbConnection Connessione)
@@ -158,9 +152,7 @@ namespace AlleMex.ObjectDBAccess
             }
             catch (Exception ex)
             {
-                string MessaggioErrore;
-                MessaggioErrore = ex.Message;
-                Errori.Errore(42, MessaggioErrore);
+                Errori.Errore(42, ex.Message);
                 throw;
             }
         }     
@@ -202,9 +194,7 @@ namespace AlleMex.ObjectDBAccess
 	        }
 	        catch (Exception ex)
 	        {
-                string MessaggioErrore;
-                MessaggioErrore = ex.Message;
-                Errori.Errore(42, MessaggioErrore);
+                Errori.Errore(42, ex.Message);
                 return false;
 	        }
         }
@@ -215,38 +205,30 @@ namespace AlleMex.ObjectDBAccess
         /// </summary>
         internal static bool InizializzaConnessione(string stringaDiConnessione, ref DbConnection Connessione)
         {
-            try
-            {                
-                switch (cTipoDatabase.CalcolaTipoDataBase(stringaDiConnessione))
-                {
-                    case cTipoDatabase.eTipoDatabase.Access:
-                        if (stringaDiConnessione.ToUpper().Contains("OLEDB") || stringaDiConnessione.ToUpper().Contains("ACE."))
-                        {
-                            Connessione = new System.Data.OleDb.OleDbConnection() { ConnectionString = stringaDiConnessione };
-                        }
-                        else if (stringaDiConnessione.ToUpper().Contains("DSN"))
-                        {
-                            Connessione = new System.Data.Odbc.OdbcConnection() { ConnectionString = stringaDiConnessione };
-                        }
-                        break;
-                    case cTipoDatabase.eTipoDatabase.SQLServer_File:
-                    case cTipoDatabase.eTipoDatabase.SQLServer:
-                        Connessione = new System.Data.SqlClient.SqlConnection();
-						Connessione.ConnectionString = stringaDiConnessione;
-                        break;
-                    case cTipoDatabase.eTipoDatabase.SQLServerCE:
-                        Connessione = new System.Data.SqlServerCe.SqlCeConnection() { ConnectionString = stringaDiConnessione };
-                        break;
-                    default:
-                        return false;
-                }
-                return true;
-            }
-            catch (Exception)
+            switch (cTipoDatabase.CalcolaTipoDataBase(stringaDiConnessione))
             {
-                throw;
+                case cTipoDatabase.eTipoDatabase.Access:
+                    if (stringaDiConnessione.ToUpper().Contains("OLEDB") || stringaDiConnessione.ToUpper().Contains("ACE."))
+                    {
+                        Connessione = new System.Data.OleDb.OleDbConnection() { ConnectionString = stringaDiConnessione };
+                    }
+                    else if (stringaDiConnessione.ToUpper().Contains("DSN"))
+                    {
+                        Connessione = new System.Data.Odbc.OdbcConnection() { ConnectionString = stringaDiConnessione };
+                    }
+                    break;
+                case cTipoDatabase.eTipoDatabase.SQLServer_File:
+                case cTipoDatabase.eTipoDatabase.SQLServer:
+                    Connessione = new System.Data.SqlClient.SqlConnection();
+                    Connessione.ConnectionString = stringaDiConnessione;
+                    break;
+                case cTipoDatabase.eTipoDatabase.SQLServerCE:
+                    Connessione = new System.Data.SqlServerCe.SqlCeConnection() { ConnectionString = stringaDiConnessione };
+                    break;
+                default:
+                    return false;
             }
-            
+            return true;
         }
 
         /// <summary>
@@ -383,7 +365,7 @@ namespace AlleMex.ObjectDBAccess
             // command is always sent as text, so Valore cannot be null, because GetType is called
             // on it.
             Comando.CommandText += " (" + NomeCampo + " " + Operation + " @" + NomeParametro + ") ";
-            return AddParametro(NomeParametro, Valore.GetType(), Valore); ;
+            return AddParametro(NomeParametro, Valore.GetType(), Valore);
         }
 
         public bool AddValoreUpdate(string NomeCampo, Type Tipo, object Valore)
@@ -421,7 +403,6 @@ namespace AlleMex.ObjectDBAccess
                         Comando.CommandText += "`" + NomeCampo + "` =  @" + NomeParametro;
                         return AddParametro(NomeParametro, Tipo, Valore);
                     }
-                    break;
                case cTipoDatabase.eTipoDatabase.SQLServerCE:
                     // On SQL Server CE, strings, dates and images get a typed parameter. Any other
                     // value gets an untyped parameter, so the provider infers its type, and a null
@@ -494,8 +475,6 @@ namespace AlleMex.ObjectDBAccess
         /// </summary>
         byte[] ImageToDB(Image image)
         {
-            string File = "";
-            MemoryStream Stream = null;
             byte[] bArray=null;
             try
             {
@@ -554,17 +533,6 @@ namespace AlleMex.ObjectDBAccess
                 Errori.Errore(52, ex.Message);
                 return null;
             }
-            finally
-            {
-                if (!string.IsNullOrEmpty(File))
-                    System.IO.File.Delete(File);
-                if (Stream != null)
-                {
-                    Stream.Close();
-                    Stream.Dispose();
-                    Stream = null;
-                }
-            }
 
         }
         #endregion
@@ -622,9 +590,9 @@ namespace AlleMex.ObjectDBAccess
                         break;
                     case "bool":
                     case "Boolean":
-                        System.Data.OleDb.OleDbParameter Param = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.Boolean);
-                        Param.Value = ValoreParametro;
-                        Comando.Parameters.Add(Param);
+                        Parametro = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.Boolean);
+                        Parametro.Value = ValoreParametro;
+                        Comando.Parameters.Add(Parametro);
                         break;
                     case "Bitmap":
                     case "Image":                    
@@ -636,15 +604,15 @@ namespace AlleMex.ObjectDBAccess
                         }
                         // The OLE DB parameter is LongVarBinary, and a null image or a failed
                         // encoding is stored as DBNull.
-                        System.Data.OleDb.OleDbParameter Param1 = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.LongVarBinary);
-                        Param1.IsNullable = true;
+                        Parametro = new System.Data.OleDb.OleDbParameter(NomeParametro, System.Data.OleDb.OleDbType.LongVarBinary);
+                        Parametro.IsNullable = true;
                         if (bArray == null)
                         {
-                            Comando.Parameters.Add(Param1).Value = Convert.DBNull;
+                            Comando.Parameters.Add(Parametro).Value = Convert.DBNull;
                         }
                         else
                         {
-                            Comando.Parameters.Add(Param1).Value = bArray;
+                            Comando.Parameters.Add(Parametro).Value = bArray;
                         }
                         break;
                     default:
@@ -780,10 +748,8 @@ namespace AlleMex.ObjectDBAccess
                         break;
                     case "Bitmap":
                     case "Image":
-                        byte[] bArray = null;
-                        Image image = (Image)ValoreParametro;
                         // ImageToDB accepts null, so a null image becomes DBNull.
-                        bArray = ImageToDB(image);
+                        byte[] bArray = ImageToDB((Image)ValoreParametro);
                         Parametro = new System.Data.SqlClient.SqlParameter(NomeParametro, System.Data.SqlDbType.Image);
                         Parametro.IsNullable = true;
                         if (bArray == null)
@@ -876,10 +842,7 @@ namespace AlleMex.ObjectDBAccess
                         break;
                     case "Bitmap":
                     case "Image":                    
-                        Parametro = null;     
-                        byte[] bArray = null;
-                        Image image = (Image)ValoreParametro;
-                        bArray = ImageToDB(image);
+                        byte[] bArray = ImageToDB((Image)ValoreParametro);
                         Parametro = new System.Data.SqlServerCe.SqlCeParameter(NomeParametro, System.Data.SqlDbType.Image);
                         Parametro.IsNullable = true;
                         if (bArray == null)
@@ -914,25 +877,22 @@ namespace AlleMex.ObjectDBAccess
         {
             // Closing the reader before disposing the command is required, because an open reader
             // blocks other use of the connection.
-            if (this != null)
+            if (Comando != null)
             {
-                if (Comando != null)
+                if (Risultati != null)
                 {
-                    if (Risultati != null)
-                    {
-                        this.Risultati.Close();
-                    }
-                    Comando.Dispose();
-                    Comando = null;
+                    this.Risultati.Close();
                 }
-                // A connection passed in by the caller is left alone; only a connection created
-                // here is closed and disposed.
-                if (this.Connessione != null && GestiscoConnessione)
-                {
-                    this.ChiudiConnessione();
-                    this.Connessione.Dispose();
-                    this.Connessione = null;
-                }
+                Comando.Dispose();
+                Comando = null;
+            }
+            // A connection passed in by the caller is left alone; only a connection created
+            // here is closed and disposed.
+            if (this.Connessione != null && GestiscoConnessione)
+            {
+                this.ChiudiConnessione();
+                this.Connessione.Dispose();
+                this.Connessione = null;
             }
         }
        
