@@ -139,10 +139,7 @@ namespace AlleMex.ObjectDBAccess
 
             internal set
             {
-                if (value)
-                    SetModificato(value, this, GetType());
-                else
-                    SetModificato(value, this, GetType());
+                SetModificato(value, this, GetType());
             }
         }
         /// <summary>
@@ -310,7 +307,7 @@ namespace AlleMex.ObjectDBAccess
                 return false;
             }
         }
-        private static bool SetModificato_RelazioneN_M(RelazioneN_MAttribute Relazione1, FieldInfo InfoAttributo, DBObject Oggetto, bool Value)
+        private static bool SetModificato_RelazioneN_M(RelazioneN_MAttribute Relazione, FieldInfo InfoAttributo, DBObject Oggetto, bool Value)
         {
             // Gestione di tutti i tipi di lista che derivano da IList e che NON sono arrays
             try
@@ -634,7 +631,7 @@ namespace AlleMex.ObjectDBAccess
             {
                 if (_TipoMessaggi != value)
                 {
-                    _TipoMessaggi = (eTipoMessaggi)value;
+                    _TipoMessaggi = value;
                 }
             }
         }
@@ -728,21 +725,21 @@ namespace AlleMex.ObjectDBAccess
             // active A, B : A and C : B give just C.
             if (SoloSuperClass)
             {
-                IList<Type> LimitatoreClassiDaEliminare = new List<Type>();
+                IList<Type> ClassiDaEliminare = new List<Type>();
                 foreach (Type ClasseDaEliminare in Esito)
                 {
                     foreach (var Tipo in Esito)
                     {
                         if (ClasseDaEliminare.IsSubclassOf(Tipo))
                         {
-                            if (!LimitatoreClassiDaEliminare.Contains(Tipo))
+                            if (!ClassiDaEliminare.Contains(Tipo))
                             {
-                                LimitatoreClassiDaEliminare.Add(Tipo);
+                                ClassiDaEliminare.Add(Tipo);
                             }
                         }
                     }
                 }
-                foreach (Type ClasseDaEliminare in LimitatoreClassiDaEliminare)
+                foreach (Type ClasseDaEliminare in ClassiDaEliminare)
                 {
                     Esito.Remove(ClasseDaEliminare);
                 }
@@ -753,7 +750,7 @@ namespace AlleMex.ObjectDBAccess
                 // potrebbe avere dei record 'orfani' (non associati a nessuno dei due'..
 
                 // aggiungere l'altra tabella mancante nelle gerarchie di derivazione..
-                IList<Type> SublimitatoreClassiDaEliminare = new List<Type>();
+                IList<Type> AntenatiDaAggiungere = new List<Type>();
 
 
                 // per ogni classe
@@ -761,19 +758,17 @@ namespace AlleMex.ObjectDBAccess
                 {
                     // This adds, once, every ancestor between a listed type and DBObject that is
                     // not itself listed, whether active or not.
-                    Type TipoFiglio = Tipo;
-                    Type TipoPadre = null;
-                    TipoPadre = TipoFiglio.BaseType;
+                    Type TipoPadre = Tipo.BaseType;
                     while (TipoPadre != typeof(DBObject))
                     {
-                        if (!Esito.Contains(TipoPadre) && !SublimitatoreClassiDaEliminare.Contains(TipoPadre))
+                        if (!Esito.Contains(TipoPadre) && !AntenatiDaAggiungere.Contains(TipoPadre))
                         {
-                            SublimitatoreClassiDaEliminare.Add(TipoPadre);
+                            AntenatiDaAggiungere.Add(TipoPadre);
                         }
                         TipoPadre = TipoPadre.BaseType;
                     }
                 }
-                foreach (Type ClasseDaAggiungere in SublimitatoreClassiDaEliminare)
+                foreach (Type ClasseDaAggiungere in AntenatiDaAggiungere)
                 {
                     Esito.Add(ClasseDaAggiungere);
                 }
@@ -805,7 +800,7 @@ namespace AlleMex.ObjectDBAccess
             {
                 // This matches NoCopyFieldAttribute by exact type only; a subclass of it does not
                 // exclude the field.
-                if (((Attribute)item).GetType() == typeof(NoCopyFieldAttribute))
+                if (item.GetType() == typeof(NoCopyFieldAttribute))
                     return false;
             }
             return true;
@@ -957,10 +952,9 @@ namespace AlleMex.ObjectDBAccess
             try
             {
                 // Inizializzazione dell'oggetto 'Recordset'
-                DBObject Ogg = null;
                 // This opens no outer transaction, so each Cancellazione owns its own. Neither the
                 // constraint check nor the prompt is run.
-                Ogg = (DBObject)Activator.CreateInstance(Tipo);
+                DBObject Ogg = (DBObject)Activator.CreateInstance(Tipo);
                 Ogg._StringaDiConnessione = cSetup.StringaDiConnessione;        // Inizializzo la connessine
 
                 if (DB_Access.IsSemplice(Tipo))
@@ -1082,7 +1076,6 @@ namespace AlleMex.ObjectDBAccess
                 return false;
             bool Esito = true;
             DB_Access DBAccess = null;
-            DBObject ObjSpostato = null;
 
             // verifica se la connessione è stata chiusa. se è chiusa ne apro una nuova e in tal caso cmq chiudo
             // la connessione a fine funzione,(lasciata aperta da chiamante per altri usi)
@@ -1157,9 +1150,6 @@ namespace AlleMex.ObjectDBAccess
                 if (Esito)
                     _Modificato = false;
 
-                if (ObjSpostato != null)
-                    ObjSpostato = null;
-
                 InCaricamento--;
                 // This keeps the counter from going negative if it was already at zero.
                 if (InCaricamento < 0)
@@ -1202,7 +1192,7 @@ namespace AlleMex.ObjectDBAccess
         public bool Salva(bool? ForceSave = null)
         {
             // Se non è assegnata qualcosa la assegno io....
-            ForceSave = (bool)(ForceSave == null ? !cSetup.SalvaSoloModifiche : ForceSave);
+            ForceSave = ForceSave ?? !cSetup.SalvaSoloModifiche;
 
             // la prima verifica avviene di seguito... verifica se l'oggetto è stato caricato da 
             // qualche parte oppure è da salvare.. han seeconda a flag indica il tipo di operazione di salvataggio...
@@ -1355,8 +1345,7 @@ namespace AlleMex.ObjectDBAccess
             }
             catch (Exception ex)
             {
-                string Testo = ex.Message;
-                Errori.Errore(42, Testo);
+                Errori.Errore(42, ex.Message);
                 return false;
             }
         }
@@ -1378,7 +1367,7 @@ namespace AlleMex.ObjectDBAccess
                 if (LivelloIsolamento == null)
                     Transazione = Connessione.BeginTransaction();
                 else
-                    Transazione = Connessione.BeginTransaction((IsolationLevel)LivelloIsolamento);
+                    Transazione = Connessione.BeginTransaction(LivelloIsolamento.Value);
 
                 return true;
             }
@@ -1655,66 +1644,59 @@ namespace AlleMex.ObjectDBAccess
         /// </returns>
         private static object CreaOggetto(Type Tipo)
         {
-            try
-            {
-                ConstructorInfo[] CostruttoriDisponibili = null;
-                ParameterInfo[] Parametri = null;
-                Object nuovaClasse = null;
+            ConstructorInfo[] CostruttoriDisponibili = null;
+            ParameterInfo[] Parametri = null;
+            Object nuovaClasse = null;
 
-                // This branch is taken only for a reference type with no parameterless
-                // constructor, public or not.
-                if (Tipo.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && Tipo.IsValueType == false)
+            // This branch is taken only for a reference type with no parameterless
+            // constructor, public or not.
+            if (Tipo.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && Tipo.IsValueType == false)
+            {
+                CostruttoriDisponibili = Tipo.GetConstructors();
+                if (CostruttoriDisponibili.Length > 0)
                 {
-                    CostruttoriDisponibili = Tipo.GetConstructors();
-                    if (CostruttoriDisponibili.Length > 0)
-                    {
-                        Parametri = CostruttoriDisponibili[0].GetParameters();
-                        if (Parametri == null)
-                            nuovaClasse = Activator.CreateInstance(Tipo);
-                        else
-                        {
-                            try
-                            {
-                                // Each parameter gets its default value: null, or zero for a value type.
-                                nuovaClasse = CostruttoriDisponibili[0].Invoke(new object[Parametri.Length]);
-                            }
-                            catch (Exception)
-                            {
-                                // Uninitialized objects have no constructor or field initializer
-                                // run, so their fields hold default values such as null.
-                                nuovaClasse = FormatterServices.GetSafeUninitializedObject(Tipo);
-                            }
-                        }
-                    }
+                    Parametri = CostruttoriDisponibili[0].GetParameters();
+                    if (Parametri == null)
+                        nuovaClasse = Activator.CreateInstance(Tipo);
                     else
                     {
-                        // With no public constructor at all, an uninitialized instance is
-                        // returned.
-                        nuovaClasse = FormatterServices.GetUninitializedObject(Tipo);
+                        try
+                        {
+                            // Each parameter gets its default value: null, or zero for a value type.
+                            nuovaClasse = CostruttoriDisponibili[0].Invoke(new object[Parametri.Length]);
+                        }
+                        catch (Exception)
+                        {
+                            // Uninitialized objects have no constructor or field initializer
+                            // run, so their fields hold default values such as null.
+                            nuovaClasse = FormatterServices.GetSafeUninitializedObject(Tipo);
+                        }
                     }
                 }
                 else
                 {
-                    nuovaClasse = Activator.CreateInstance(Tipo);
+                    // With no public constructor at all, an uninitialized instance is
+                    // returned.
+                    nuovaClasse = FormatterServices.GetUninitializedObject(Tipo);
                 }
-
-
-                //  questa verifica è insufficiente la funzione ritorna che una nuova istanza e stata allocata
-                //  se non ci sono costruttori.. quindi l'istanza è corretta ma priva di costruttore.. va bene se
-                //  si chiude lì la funzione, infatti non serve portare ulteriore dettaglio al programmatore
-                //
-                if (nuovaClasse == null)
-                {
-                    if (!DBObject_Utils.IsChiamataInterna())
-                        cSetup.AddErrore("Errore in CreaOggetto(). \n Impossibile creare una istanza per il Tipo:'" + Tipo.Name + "'");
-                    return null;
-                }
-                return nuovaClasse;
             }
-            catch (Exception)
+            else
             {
-                throw;
+                nuovaClasse = Activator.CreateInstance(Tipo);
             }
+
+
+            //  questa verifica è insufficiente la funzione ritorna che una nuova istanza e stata allocata
+            //  se non ci sono costruttori.. quindi l'istanza è corretta ma priva di costruttore.. va bene se
+            //  si chiude lì la funzione, infatti non serve portare ulteriore dettaglio al programmatore
+            //
+            if (nuovaClasse == null)
+            {
+                if (!DBObject_Utils.IsChiamataInterna())
+                    cSetup.AddErrore("Errore in CreaOggetto(). \n Impossibile creare una istanza per il Tipo:'" + Tipo.Name + "'");
+                return null;
+            }
+            return nuovaClasse;
         }
         private static bool CopiaItem(FieldInfo Item, object pSorgente, ref object pDestinazione)
         {
@@ -1946,15 +1928,14 @@ namespace AlleMex.ObjectDBAccess
                 {
                     // A null source casts to null and is reported. Otherwise pDestinazione is
                     // replaced by the clone.
-                    var Ogg = ((ICloneable)pSorgente);
+                    var Ogg = (ICloneable)pSorgente;
                     if (Ogg == null)
                     {
                         if (!DBObject_Utils.IsChiamataInterna())
                             cSetup.AddErrore("Errore in CopiaGenerici().\nICloneable non definita per: " + pSorgente.GetType().Name);
                         return false;
                     }
-                    var Prova = Ogg.Clone();
-                    pDestinazione = Prova;
+                    pDestinazione = Ogg.Clone();
                 }
 
 
@@ -2102,8 +2083,6 @@ namespace AlleMex.ObjectDBAccess
             FieldInfo Info = null;
             var Sorgente = pSorgente;
             var Destinazione = pDestinazione;
-            Type T = Tipo;
-            var NomeClasse = T.Name;
 
             try
             {
@@ -2115,7 +2094,7 @@ namespace AlleMex.ObjectDBAccess
                 //     .. queste operazioni sono già scritte nel codice delle 'relazioni'
                 // - nelle 'Relazioni 1-N
                 //     .. copio le liste di campi
-                foreach (FieldInfo field in DBObject_Utils.GetCampiRelazioni(T, eTipoFieldInfo.ALL))
+                foreach (FieldInfo field in DBObject_Utils.GetCampiRelazioni(Tipo, eTipoFieldInfo.ALL))
                 {
                     // For IDBObject_Generici types, fields whose names contain "Contenitore" are
                     // not copied.
@@ -2126,7 +2105,6 @@ namespace AlleMex.ObjectDBAccess
                         continue;
 
                     Info = field;
-                    Type C = field.FieldType;
 
                     if (!CopiaItem(field, Sorgente, ref Destinazione))
                         return false;
