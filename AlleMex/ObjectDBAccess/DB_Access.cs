@@ -205,8 +205,7 @@ namespace AlleMex.ObjectDBAccess
 
         foreach (cInfoRelazione IR in DBObject_Utils.GetRelazioni(T, eTipoRelazione.TR_All))
           {
-          eTipoRelazione ERel = IR.Relazione.GetTipo();
-          switch (ERel)
+          switch (IR.Relazione.GetTipo())
             {
             case eTipoRelazione.TR_1_N:
               if (Verificato)
@@ -365,8 +364,6 @@ namespace AlleMex.ObjectDBAccess
       {
       try
         {
-        string NomeTabellaDaTrovare = Prefisso + GetNomeTabella(Tipo);
-
         // A field matches by its CampoAttribute name or by the first source column of its 1-1 or
         // N-1 relation. N-M fields are only checked to initialise; one that fails ends the search
         // with false.
@@ -526,12 +523,12 @@ namespace AlleMex.ObjectDBAccess
         {
         // Deletion goes from the concrete type up to the type just below DBObject. Each level
         // first removes its child relations, then the base levels, then its own row.
-        Type TipoBaseDaSalvare = Tipo.BaseType;
-        Type TipoDaSalvare = Tipo;
+        Type TipoBaseDaCancellare = Tipo.BaseType;
+        Type TipoDaCancellare = Tipo;
 
         //Pre e Post eventi di salvataggio da richiamare solo all'inizio e alla fine
         //Se Tipo==Oggetto.GetType() vuol dire che si sta salvando il tipo base, oltre al tipo derivato 
-        if (TipoDaSalvare == Oggetto.GetType())
+        if (TipoDaCancellare == Oggetto.GetType())
           {
           // PreCancellazione and PostCancellazione run only at the most-derived level, not once
           // per table.
@@ -544,7 +541,7 @@ namespace AlleMex.ObjectDBAccess
 
         // Only child relations (TR_Children) are deleted with the object. Objects that refer to it
         // are checked beforehand in VerificaCancellazione.
-        foreach (cInfoRelazione IR in DBObject_Utils.GetRelazioni(TipoDaSalvare, eTipoRelazione.TR_Children))
+        foreach (cInfoRelazione IR in DBObject_Utils.GetRelazioni(TipoDaCancellare, eTipoRelazione.TR_Children))
           {
           if (IR.Relazione.GetType() == typeof(Relazione1_1Attribute) &&
             !CancellazioneRelazione1_1((Relazione1_1Attribute)IR.Relazione, IR.InfoAttributo, Oggetto))
@@ -559,12 +556,12 @@ namespace AlleMex.ObjectDBAccess
             return false;
           }
 
-        if (TipoBaseDaSalvare != null && TipoBaseDaSalvare != typeof(DBObject))
+        if (TipoBaseDaCancellare != null && TipoBaseDaCancellare != typeof(DBObject))
           {
           // The recursive call ends by setting Oggetto.Id to 0. The Id is saved and put back so
           // this level can still delete its own row by Id.
           int Id = Oggetto.Id;
-          if (!Cancellazione(Oggetto, TipoBaseDaSalvare)) return false;
+          if (!Cancellazione(Oggetto, TipoBaseDaCancellare)) return false;
           Oggetto.Id = Id;
           }
 
@@ -573,14 +570,14 @@ namespace AlleMex.ObjectDBAccess
           {
           DB = new DB_AccessBase(StringaDiConnessione, TipoMessaggi, this.Connessione, this.Transazione);
           DB.Comando.CommandType = CommandType.Text;
-          DB.Comando.CommandText = "DELETE FROM " + GetNomeTabella(TipoDaSalvare) + " WHERE ";
-          DB.AddFilterWhere(GetCampoEstesoDaAttributo(TipoDaSalvare, "_Id"), "=", Oggetto.Id);
+          DB.Comando.CommandText = "DELETE FROM " + GetNomeTabella(TipoDaCancellare) + " WHERE ";
+          DB.AddFilterWhere(GetCampoEstesoDaAttributo(TipoDaCancellare, "_Id"), "=", Oggetto.Id);
 
           if (!DB.EseguiComando()) return false;
 
           //Pre e Post eventi di salvataggio da richiamare solo all'inizio e alla fine
           //Se Tipo==Oggetto.GetType() vuol dire che si sta salvando il tipo base, oltre al tipo derivato 
-          if (TipoDaSalvare == Oggetto.GetType())
+          if (TipoDaCancellare == Oggetto.GetType())
             {
             if (!Oggetto.PostCancellazione())
               {
@@ -887,14 +884,14 @@ namespace AlleMex.ObjectDBAccess
 
       try
         {
-        Type TipoDaSalvare = Tipo;
-        Type TipoBaseDaSalvare = Tipo.BaseType;
+        Type TipoDaCaricare = Tipo;
+        Type TipoBaseDaCaricare = Tipo.BaseType;
 
         // Base levels are loaded first, each from its own table with the same Id, so derived-level
         // fields and relations are filled afterwards and can rely on them.
-        if (TipoBaseDaSalvare != null && TipoBaseDaSalvare != typeof(DBObject))
+        if (TipoBaseDaCaricare != null && TipoBaseDaCaricare != typeof(DBObject))
           {
-          if (!Carica(Oggetto, Id, TipoBaseDaSalvare))
+          if (!Carica(Oggetto, Id, TipoBaseDaCaricare))
             {
             Ok = false;
             return false;
@@ -904,8 +901,8 @@ namespace AlleMex.ObjectDBAccess
         DB = new DB_AccessBase(StringaDiConnessione, TipoMessaggi, this.Connessione, this.Transazione);
         DB.Comando.CommandType = CommandType.Text;
 
-        DB.Comando.CommandText = "SELECT * FROM " + GetNomeTabella(TipoDaSalvare) + " WHERE ";
-        DB.AddFilterWhere(GetCampoEstesoDaAttributo(TipoDaSalvare, "_Id"), "=", Id);
+        DB.Comando.CommandText = "SELECT * FROM " + GetNomeTabella(TipoDaCaricare) + " WHERE ";
+        DB.AddFilterWhere(GetCampoEstesoDaAttributo(TipoDaCaricare, "_Id"), "=", Id);
 
         if (!DB.EseguiComando() || !DB.HasRows)
           {
@@ -932,7 +929,7 @@ namespace AlleMex.ObjectDBAccess
             // _Id is set directly, not through Id, before the fields are read.
             Oggetto._Id = Id;
             InCaricamento.Add(Oggetto);
-            if (!Carica(Oggetto, Records[0], TipoDaSalvare))
+            if (!Carica(Oggetto, Records[0], TipoDaCaricare))
               {
               Ok = false;
               return false;
@@ -941,7 +938,7 @@ namespace AlleMex.ObjectDBAccess
               {
               //Pre e Post eventi di salvataggio da richiamare solo all'inizio e alla fine
               //Se Tipo==Oggetto.GetType() vuol dire che si sta salvando il tipo base, oltre al tipo derivato 
-              if (TipoDaSalvare == Oggetto.GetType())
+              if (TipoDaCaricare == Oggetto.GetType())
                 {
                 Ok = Oggetto.PostCaricamento();
                 return Ok;
@@ -975,7 +972,7 @@ namespace AlleMex.ObjectDBAccess
     /// <param name="Tipo"></param>
     internal bool Carica(DBObject Oggetto, IDataRecord DR, Type Tipo)
       {
-      Type TipoDaSalvare = Tipo;
+      Type TipoDaCaricare = Tipo;
       bool Ok = true;
       try
         {
@@ -986,7 +983,7 @@ namespace AlleMex.ObjectDBAccess
           return false;
           }
 
-        FieldInfo[] Attributi = DBObject.GetAttributi(TipoDaSalvare);
+        FieldInfo[] Attributi = DBObject.GetAttributi(TipoDaCaricare);
         List<object[,]> LSinglecampoRel1_1 = null;
         List<object[,]> LSinglecampoRel1_N = null;
         List<object[,]> LCampoRelN_1 = null;
@@ -1000,14 +997,14 @@ namespace AlleMex.ObjectDBAccess
 
         foreach (FieldInfo InfoAttributo in Attributi)
           {
-          if (!DBObject.IsValidoAttributo(InfoAttributo, TipoDaSalvare))
+          if (!DBObject.IsValidoAttributo(InfoAttributo, TipoDaCaricare))
             continue;
 
-          object[] Attributi2 = InfoAttributo.GetCustomAttributes(false);
+          object[] AttributiCampo = InfoAttributo.GetCustomAttributes(false);
 
-          if (Attributi2.Length != 0)
+          if (AttributiCampo.Length != 0)
             {
-            if (DBObject.ContieneTipo(Attributi2, typeof(CampoAttribute)) != null)
+            if (DBObject.ContieneTipo(AttributiCampo, typeof(CampoAttribute)) != null)
               {
               if ((Ok = CaricaCampo(Oggetto, InfoAttributo, DR)) == false)
                 return false;
@@ -1019,7 +1016,7 @@ namespace AlleMex.ObjectDBAccess
               object[,] ValoriRelazione = null;
               object T = null;
 
-              if ((T = DBObject.ContieneTipo(Attributi2, typeof(Relazione1_1Attribute))) != null)
+              if ((T = DBObject.ContieneTipo(AttributiCampo, typeof(Relazione1_1Attribute))) != null)
                 {
                 if (LSinglecampoRel1_1 == null)
                   LSinglecampoRel1_1 = new List<object[,]>();
@@ -1027,7 +1024,7 @@ namespace AlleMex.ObjectDBAccess
                 ValoriRelazione = new object[1, 2] { { T, InfoAttributo } };
                 LSinglecampoRel1_1.Add(ValoriRelazione);
                 }
-              else if ((T = DBObject.ContieneTipo(Attributi2, typeof(RelazioneN_1Attribute))) != null)
+              else if ((T = DBObject.ContieneTipo(AttributiCampo, typeof(RelazioneN_1Attribute))) != null)
                 {
                 if (LCampoRelN_1 == null)
                   LCampoRelN_1 = new List<object[,]>();
@@ -1035,7 +1032,7 @@ namespace AlleMex.ObjectDBAccess
                 ValoriRelazione = new object[1, 2] { { T, InfoAttributo } };
                 LCampoRelN_1.Add(ValoriRelazione);
                 }
-              else if ((T = DBObject.ContieneTipo(Attributi2, typeof(RelazioneN_MAttribute))) != null)
+              else if ((T = DBObject.ContieneTipo(AttributiCampo, typeof(RelazioneN_MAttribute))) != null)
                 {
                 if (LRelN_M == null)
                   LRelN_M = new List<object[,]>();
@@ -1043,7 +1040,7 @@ namespace AlleMex.ObjectDBAccess
                 ValoriRelazione = new object[1, 2] { { T, InfoAttributo } };
                 LRelN_M.Add(ValoriRelazione);
                 }
-              else if ((T = DBObject.ContieneTipo(Attributi2, typeof(Relazione1_NAttribute))) != null)
+              else if ((T = DBObject.ContieneTipo(AttributiCampo, typeof(Relazione1_NAttribute))) != null)
                 {
                 if (LSinglecampoRel1_N == null)
                   LSinglecampoRel1_N = new List<object[,]>();
@@ -1133,9 +1130,6 @@ namespace AlleMex.ObjectDBAccess
 
     internal Image ImageFromDB(IDataRecord DR, string Campo)
       {
-      MemoryStream MS = null;
-      System.Drawing.Image Img = null;
-
       try
         {
         var V = DR.GetValue(DR.GetOrdinal(Campo));
@@ -1148,7 +1142,6 @@ namespace AlleMex.ObjectDBAccess
           }
 
         byte[] DatiImmagine = null;
-        Image ImmagineDaRestituire = null;
 
         // Providers may return a SqlBinary instead of byte[]; both are turned into a byte array
         // before decoding.
@@ -1162,28 +1155,12 @@ namespace AlleMex.ObjectDBAccess
           }
 
         // The image reads from its stream for as long as it lives, so the stream stays open.
-        ImmagineDaRestituire = Image.FromStream(new System.IO.MemoryStream(DatiImmagine, false), true);
-        return ImmagineDaRestituire;
+        return Image.FromStream(new System.IO.MemoryStream(DatiImmagine, false), true);
         }
       catch (Exception ex)
         {
         Errori.Errore(50, "Campo:'" + Campo + "'\r" + ex.Message, eTipoMessaggi.Critici);
         return null;
-        }
-      finally
-        {
-        if (Img != null)
-          {
-          Img.Dispose();
-          Img = null;
-          }
-
-        if (MS != null)
-          {
-          MS.Close();
-          MS.Dispose();
-          MS = null;
-          }
         }
       }
 
@@ -1226,7 +1203,7 @@ namespace AlleMex.ObjectDBAccess
       {
       try
         {
-        int ImmagazzinatoreUsato = 0;
+        int IndiceAttributoCampo = 0;
         object[] Attributi = info.GetCustomAttributes(false);
 
         // With exactly one attribute, that attribute is taken to be the CampoAttribute. With
@@ -1234,17 +1211,17 @@ namespace AlleMex.ObjectDBAccess
         // still returns true.
         if (Attributi.Length != 1)
           {
-          ImmagazzinatoreUsato = -1;
+          IndiceAttributoCampo = -1;
           for (int Counter = 0; Counter < Attributi.Length; Counter++)
             {
             if (Attributi[Counter].GetType() == typeof(CampoAttribute))
               {
-              ImmagazzinatoreUsato = Counter;
+              IndiceAttributoCampo = Counter;
               break;
               }
             }
 
-          if (ImmagazzinatoreUsato == -1)
+          if (IndiceAttributoCampo == -1)
             {
             string stringaDiErrori = "Non è stato specificato il nome del campo associato a '" + info.Name +
               "' per la classe '" + Oggetto.GetType().Name + "'";
@@ -1253,7 +1230,7 @@ namespace AlleMex.ObjectDBAccess
             }
           }
 
-        string nomeCampo = ((CampoAttribute)Attributi[ImmagazzinatoreUsato]).NomeCampo;
+        string nomeCampo = ((CampoAttribute)Attributi[IndiceAttributoCampo]).NomeCampo;
 
         try
           {
@@ -1263,9 +1240,9 @@ namespace AlleMex.ObjectDBAccess
           }
         catch (System.Exception)
           {
-          string stringaDiErrori2 = "Errore: il Campo '" + nomeCampo + "' del database '" +
+          string stringaDiErrori = "Errore: il Campo '" + nomeCampo + "' del database '" +
             GetNomeTabella(Oggetto.GetType()) + "' non è definito";
-          Errori.Errore(Oggetto, 86, stringaDiErrori2, eTipoMessaggi.Debug);
+          Errori.Errore(Oggetto, 86, stringaDiErrori, eTipoMessaggi.Debug);
           return false;
           }
 
@@ -1367,8 +1344,8 @@ namespace AlleMex.ObjectDBAccess
 
           default:
             {
-            string stringaDiErrori3 = "Errore di tipo non riconosciuto1: '" + info.FieldType.Name + "'";
-            Errori.Errore(Oggetto, 86, stringaDiErrori3, eTipoMessaggi.Critici);
+            string stringaDiErrori = "Errore di tipo non riconosciuto1: '" + info.FieldType.Name + "'";
+            Errori.Errore(Oggetto, 86, stringaDiErrori, eTipoMessaggi.Critici);
             return false;
             }
           }
@@ -1390,22 +1367,22 @@ namespace AlleMex.ObjectDBAccess
       {
       try
         {
-        int ImmagazzinatoreUsato = 0;
+        int IndiceAttributoCampo = 0;
         object[] Attributi = info.GetCustomAttributes(false);
 
         if (Attributi.Length != 1)
           {
-          ImmagazzinatoreUsato = -1;
+          IndiceAttributoCampo = -1;
           for (int Counter = 0; Counter < Attributi.Length; Counter++)
             {
             if (Attributi[Counter].GetType() == typeof(CampoAttribute))
               {
-              ImmagazzinatoreUsato = Counter;
+              IndiceAttributoCampo = Counter;
               break;
               }
             }
 
-          if (ImmagazzinatoreUsato == -1)
+          if (IndiceAttributoCampo == -1)
             {
             string stringaDiErrori = "Non è stato specificato il nome del campo associato a '" + info.Name +
               "' per la classe '" + Oggetto.GetType().Name + "'";
@@ -1414,7 +1391,7 @@ namespace AlleMex.ObjectDBAccess
             }
           }
 
-        string nomeCampo = ((CampoAttribute)Attributi[ImmagazzinatoreUsato]).NomeCampo;
+        string nomeCampo = ((CampoAttribute)Attributi[IndiceAttributoCampo]).NomeCampo;
 
         switch (info.FieldType.Name)
           {
@@ -1625,7 +1602,6 @@ namespace AlleMex.ObjectDBAccess
     /// <returns></returns>
     internal bool Clear(string TabellaSorgente, string SelectSorgente, Type TipoAttuale)
       {
-      DB_AccessBase DB = null;
       try
         {
         FieldInfo[] Attributi = DBObject.GetAttributi(TipoAttuale);
@@ -1641,15 +1617,15 @@ namespace AlleMex.ObjectDBAccess
           if (!DBObject.IsValidoAttributo(InfoAttributo, TipoAttuale))
             continue;
 
-          object[] Attributi2 = InfoAttributo.GetCustomAttributes(false);
+          object[] AttributiCampo = InfoAttributo.GetCustomAttributes(false);
 
-          if (Attributi2.Length != 0)
+          if (AttributiCampo.Length != 0)
             {
             object Attributo = null;
 
-            if ((Attributo = DBObject.ContieneTipo(Attributi2, typeof(Relazione1_1Attribute))) == null &&
-              (Attributo = DBObject.ContieneTipo(Attributi2, typeof(Relazione1_NAttribute))) == null &&
-              (Attributo = DBObject.ContieneTipo(Attributi2, typeof(RelazioneN_MAttribute))) == null)
+            if ((Attributo = DBObject.ContieneTipo(AttributiCampo, typeof(Relazione1_1Attribute))) == null &&
+              (Attributo = DBObject.ContieneTipo(AttributiCampo, typeof(Relazione1_NAttribute))) == null &&
+              (Attributo = DBObject.ContieneTipo(AttributiCampo, typeof(RelazioneN_MAttribute))) == null)
               continue;
 
             // Each relation is cleared by the method of its own kind: 1-1 target rows, 1-N
@@ -1674,13 +1650,6 @@ namespace AlleMex.ObjectDBAccess
         {
         Errori.Errore(14, ex.Message, eTipoMessaggi.Critici);
         return false;
-        }
-      finally
-        {
-        if (DB != null)
-          {
-          DB.Dispose();
-          }
         }
       }
 
@@ -1842,83 +1811,76 @@ namespace AlleMex.ObjectDBAccess
 
     internal static FieldInfo GetAttributoStatic(Type TipoClasse, eTipoDato Tipo, string Nome)
       {
-      try
-        {
-        // Base types are searched first, so a field inherited from an ancestor is found on the
-        // ancestor. TD_Valore never resolves to a field and returns null.
-        Type TipoParent = TipoClasse.BaseType;
+      // Base types are searched first, so a field inherited from an ancestor is found on the
+      // ancestor. TD_Valore never resolves to a field and returns null.
+      Type TipoParent = TipoClasse.BaseType;
 
-        if (TipoParent != null && TipoParent != typeof(DBObject))
+      if (TipoParent != null && TipoParent != typeof(DBObject))
+        {
+        FieldInfo FI = GetAttributoStatic(TipoParent, Tipo, Nome);
+        if (FI != null) return FI;
+        }
+
+      FieldInfo[] Attributi = DBObject.GetAttributi(TipoClasse);
+
+      switch (Tipo)
+        {
+        case eTipoDato.TD_Valore:
           {
-          FieldInfo FI = GetAttributoStatic(TipoParent, Tipo, Nome);
-          if (FI != null) return FI;
+          if (!DBObject_Utils.IsChiamataInterna())
+            cSetup.AddErrore("Errore in GetAttributo().\nClasse:" + TipoClasse + "\nNome:" + Nome);
+          return null;
           }
 
-        FieldInfo[] Attributi = DBObject.GetAttributi(TipoClasse);
-
-        switch (Tipo)
+        case eTipoDato.TD_Attributo:
           {
-          case eTipoDato.TD_Valore:
+          foreach (FieldInfo Attributo in Attributi)
             {
-            if (!DBObject_Utils.IsChiamataInterna())
-              cSetup.AddErrore("Errore in GetAttributo().\nClasse:" + TipoClasse + "\nNome:" + Nome);
-            return null;
+            if (Attributo.Name.ToUpper() == Nome.ToUpper())
+              return Attributo;
             }
+          }
+          break;
 
-          case eTipoDato.TD_Attributo:
+        case eTipoDato.TD_Campo:
+          {
+          foreach (FieldInfo Attributo in Attributi)
             {
-            foreach (FieldInfo Attributo in Attributi)
+            object[] AttributiCampo = Attributo.GetCustomAttributes(typeof(CampoAttribute), false);
+            string Name = null;
+
+            if (AttributiCampo.Length != 0)
               {
-              if (Attributo.Name.ToUpper() == Nome.ToUpper())
-                return Attributo;
+              Name = ((CampoAttribute)AttributiCampo[0]).NomeCampo;
               }
-            }
-            break;
-
-          case eTipoDato.TD_Campo:
-            {
-            foreach (FieldInfo Attributo in Attributi)
+            else
               {
-              object[] Attributi2 = Attributo.GetCustomAttributes(typeof(CampoAttribute), false);
-              string Name = null;
-
-              if (Attributi2.Length != 0)
+              AttributiCampo = Attributo.GetCustomAttributes(typeof(Relazione1_1Attribute), false);
+              if (AttributiCampo.Length != 0)
                 {
-                Name = ((CampoAttribute)Attributi2[0]).NomeCampo;
+                Name = ((Relazione1_1Attribute)AttributiCampo[0]).ListaCollegamenti[0].CampoSorgente.ToString();
                 }
               else
                 {
-                Attributi2 = Attributo.GetCustomAttributes(typeof(Relazione1_1Attribute), false);
-                if (Attributi2.Length != 0)
+                AttributiCampo = Attributo.GetCustomAttributes(typeof(RelazioneN_1Attribute), false);
+                if (AttributiCampo.Length != 0)
                   {
-                  Name = ((Relazione1_1Attribute)Attributi2[0]).ListaCollegamenti[0].CampoSorgente.ToString();
-                  }
-                else
-                  {
-                  Attributi2 = Attributo.GetCustomAttributes(typeof(RelazioneN_1Attribute), false);
-                  if (Attributi2.Length != 0)
-                    {
-                    Name = ((RelazioneN_1Attribute)Attributi2[0]).ListaCollegamenti[0].CampoSorgente.ToString();
-                    }
+                  Name = ((RelazioneN_1Attribute)AttributiCampo[0]).ListaCollegamenti[0].CampoSorgente.ToString();
                   }
                 }
-
-              // For TD_Campo, the name is matched against the CampoAttribute column or the first
-              // source column of a 1-1 or N-1 relation, ignoring case.
-              if (Name != null && Name.ToUpper() == Nome.ToUpper())
-                return Attributo;
               }
-            }
-            break;
-          }
-        if (!DBObject_Utils.IsChiamataInterna()) cSetup.AddErrore("Errore in GetAttributo");
 
-        return null;
+            // For TD_Campo, the name is matched against the CampoAttribute column or the first
+            // source column of a 1-1 or N-1 relation, ignoring case.
+            if (Name != null && Name.ToUpper() == Nome.ToUpper())
+              return Attributo;
+            }
+          }
+          break;
         }
-      catch (Exception)
-        {
-        throw;
-        }
+      if (!DBObject_Utils.IsChiamataInterna()) cSetup.AddErrore("Errore in GetAttributo");
+
+      return null;
       }
 
     /// <summary>
@@ -2069,9 +2031,9 @@ namespace AlleMex.ObjectDBAccess
 
         if (TipoParent != null && TipoParent != typeof(DBObject))
           {
-          string FI = GetNomeTabellaRicorsiva(TipoParent, Campo);
-          if (FI != null)
-            return FI;
+          string Tabella = GetNomeTabellaRicorsiva(TipoParent, Campo);
+          if (Tabella != null)
+            return Tabella;
           }
 
         FieldInfo[] Attributi = DBObject.GetAttributi(Tipo);
@@ -2132,7 +2094,7 @@ namespace AlleMex.ObjectDBAccess
             // The name used for the INFORMATION_SCHEMA lookup is the part of the database path
             // after the last backslash, not NomeTabella. The method returns true as soon as one
             // row is found, and Tipo is never assigned.
-            String NomeTabella2 = SQC.Database.Substring(1 + SQC.Database.LastIndexOf('\\'));
+            String NomeFileDatabase = SQC.Database.Substring(1 + SQC.Database.LastIndexOf('\\'));
 
             DB_AccessBase DB = null;
             try
@@ -2141,7 +2103,7 @@ namespace AlleMex.ObjectDBAccess
 
               DB.Comando.CommandText = "SELECT DATA_TYPE FROM " +
                 "INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME=@NomeTabella AND COLUMN_NAME=@NomeCampo";
-              DB.AddParametro("@NomeTabella", typeof(string), NomeTabella2);
+              DB.AddParametro("@NomeTabella", typeof(string), NomeFileDatabase);
               DB.AddParametro("@NomeCampo", typeof(string), NomeCampo);
 
               if (!DB.EseguiComando()) return false;
@@ -2152,8 +2114,8 @@ namespace AlleMex.ObjectDBAccess
 
                 foreach (var Record in Records)
                   {
-                  DbType JJJ;
-                  JJJ = (DbType)((SqlCeUpdatableRecord)Record)[0];
+                  DbType TipoLetto;
+                  TipoLetto = (DbType)((SqlCeUpdatableRecord)Record)[0];
                   return true;
                   }
                 }
@@ -2205,7 +2167,7 @@ namespace AlleMex.ObjectDBAccess
     private DBObject CaricaElementoInListaNEW(Type TipoBase, int Id)
       {
       DBObject Ogg = null;
-      DBObject Ogg2 = null;
+      DBObject Candidato = null;
       try
         {
         foreach (Type T in DBObject.GetDBClass(false))
@@ -2225,11 +2187,11 @@ namespace AlleMex.ObjectDBAccess
                   }
                 else
                   {
-                  Ogg2 = (DBObject)Activator.CreateInstance(T);
-                  Ogg2.StringaDiConnessione = this.StringaDiConnessione;
-                  if (Carica(Ogg2, Id, Ogg.GetType()))
+                  Candidato = (DBObject)Activator.CreateInstance(T);
+                  Candidato.StringaDiConnessione = this.StringaDiConnessione;
+                  if (Carica(Candidato, Id, Ogg.GetType()))
                     {
-                    Ogg = Ogg2;
+                    Ogg = Candidato;
                     }
                   }
                 }
@@ -2330,8 +2292,8 @@ namespace AlleMex.ObjectDBAccess
     private bool CaricaRelazione1_N(Relazione1_NAttribute Relazione, FieldInfo InfoAttributo, DBObject Oggetto)
       {
       DBObject Ogg = null;
-      IList ListaIDr = null;
-      IDictionary HashTableIDr = null;
+      IList Lista = null;
+      IDictionary Dizionario = null;
 
       DB_AccessBase DB = null;
       try
@@ -2361,7 +2323,7 @@ namespace AlleMex.ObjectDBAccess
 
           if (InfoAttributo.FieldType.GetInterface("IList") != null)
             {
-            ListaIDr = (IList)Activator.CreateInstance(InfoAttributo.FieldType);
+            Lista = (IList)Activator.CreateInstance(InfoAttributo.FieldType);
             List<IDataRecord> Records = DB.Risultati.Cast<IDataRecord>().ToList();
             DB.Dispose(); DB = null;
 
@@ -2379,7 +2341,6 @@ namespace AlleMex.ObjectDBAccess
                 {
                 Id = Convert.ToInt32(Record["Id"]);
                 }
-              Ogg = null;
               Ogg = CaricaElementoInLista(Relazione.TipoDestinazione, Id);
               // A child that cannot be loaded is logged and left out; the relation still counts as
               // loaded.
@@ -2390,14 +2351,14 @@ namespace AlleMex.ObjectDBAccess
                 Errori.Errore(Oggetto, 91, stringaDiErrori, eTipoMessaggi.Debug);
                 }
               else
-                ListaIDr.Add(Ogg);
+                Lista.Add(Ogg);
               }
-            InfoAttributo.SetValue(Oggetto, ListaIDr);
+            InfoAttributo.SetValue(Oggetto, Lista);
             }
           else if (InfoAttributo.FieldType.GetInterface("IDictionary") != null)
             {
             FieldInfo[] Attributi = DBObject.GetAttributi(Relazione.TipoDestinazione);
-            HashTableIDr = (IDictionary)Activator.CreateInstance(InfoAttributo.FieldType);
+            Dizionario = (IDictionary)Activator.CreateInstance(InfoAttributo.FieldType);
             List<IDataRecord> Records = DB.Risultati.Cast<IDataRecord>().ToList();
             DB.Dispose(); DB = null;
 
@@ -2433,14 +2394,14 @@ namespace AlleMex.ObjectDBAccess
 
               // When two children share the same key value, the later row replaces the earlier one
               // in the dictionary.
-              if (HashTableIDr.Contains(ValoreChiave))
+              if (Dizionario.Contains(ValoreChiave))
                 {
-                HashTableIDr.Remove(ValoreChiave);
+                Dizionario.Remove(ValoreChiave);
                 }
 
-              HashTableIDr.Add(ValoreChiave, Ogg);
+              Dizionario.Add(ValoreChiave, Ogg);
               }
-            InfoAttributo.SetValue(Oggetto, HashTableIDr);
+            InfoAttributo.SetValue(Oggetto, Dizionario);
             }
           else
             {
@@ -2507,18 +2468,12 @@ namespace AlleMex.ObjectDBAccess
           return false;
           }
 
-        string NomeTabella = NomeTabellaPonte;
-
         string CampoSorgente = RelazioneN_MAttribute.GetCampoSorgente(TipoOggettoInRelazione);
-        object IdOggetto = null;
-        IdOggetto = IdOggettoInRelazione;
-
-        string CampoDestinazione;
-        CampoDestinazione = RelazioneN_MAttribute.GetCampoDestinazione(Oggetto.GetType());
+        string CampoDestinazione = RelazioneN_MAttribute.GetCampoDestinazione(Oggetto.GetType());
 
         DB = new DB_AccessBase(StringaDiConnessione, TipoMessaggi, this.Connessione, this.Transazione);
-        DB.Comando.CommandText = "SELECT * FROM " + NomeTabella + " WHERE ";
-        DB.AddFilterWhere(CampoSorgente, "=", IdOggetto);
+        DB.Comando.CommandText = "SELECT * FROM " + NomeTabellaPonte + " WHERE ";
+        DB.AddFilterWhere(CampoSorgente, "=", IdOggettoInRelazione);
         DB.Comando.CommandText += " AND ";
         DB.AddFilterWhere(CampoDestinazione, "=", Oggetto.Id);
 
@@ -2608,9 +2563,9 @@ namespace AlleMex.ObjectDBAccess
       {
       DB_AccessBase DB = null;
       DBObject Ogg = null;
-      DBObject Ogg2 = null;
-      IList ListaIDr = null;
-      IDictionary HashTableIDr = null;
+      DBObject VoceExtra = null;
+      IList Lista = null;
+      IDictionary Dizionario = null;
       try
         {
         if (Relazione == null)
@@ -2636,7 +2591,7 @@ namespace AlleMex.ObjectDBAccess
 
           if (InfoAttributo.FieldType.GetInterface("IList") != null)
             {
-            ListaIDr = (IList)Activator.CreateInstance(InfoAttributo.FieldType);
+            Lista = (IList)Activator.CreateInstance(InfoAttributo.FieldType);
             List<IDataRecord> Records = DB.Risultati.Cast<IDataRecord>().ToList();
             DB.Dispose(); DB = null;
 
@@ -2661,9 +2616,9 @@ namespace AlleMex.ObjectDBAccess
                 // is stored in the collection.
                 if (Relazione.TipoOggettoExtra != null)
                   {
-                  Ogg2 = (DBObject)Activator.CreateInstance(Relazione.TipoOggettoExtra);
-                  Ogg2.StringaDiConnessione = this.StringaDiConnessione;
-                  if (!Ogg.CopiaIn(Ogg2, false))
+                  VoceExtra = (DBObject)Activator.CreateInstance(Relazione.TipoOggettoExtra);
+                  VoceExtra.StringaDiConnessione = this.StringaDiConnessione;
+                  if (!Ogg.CopiaIn(VoceExtra, false))
                     {
                     string stringaDiErrori = "Nella relazione di nome '" + Relazione.NomeRelazione +
                       "' per l'istanza di Id='" + Id.ToString() + "non è stato possibile copiare le proprietà extra.";
@@ -2671,20 +2626,20 @@ namespace AlleMex.ObjectDBAccess
                     }
                   else
                     {
-                    CaricoProprietaExtra(Relazione, Record, Oggetto, Ogg2);
-                    ListaIDr.Add(Ogg2);
+                    CaricoProprietaExtra(Relazione, Record, Oggetto, VoceExtra);
+                    Lista.Add(VoceExtra);
                     }
                   }
                 else
                   {
-                  ListaIDr.Add(Ogg);
+                  Lista.Add(Ogg);
                   }
                 }
               }
             // An empty result is stored as null, not as an empty collection.
-            if (ListaIDr.Count > 0)
+            if (Lista.Count > 0)
               {
-              InfoAttributo.SetValue(Oggetto, ListaIDr);
+              InfoAttributo.SetValue(Oggetto, Lista);
               }
             else
               {
@@ -2703,7 +2658,7 @@ namespace AlleMex.ObjectDBAccess
               {
               Attributi = DBObject.GetAttributi(Relazione.TipoOggettoExtra);
               }
-            HashTableIDr = (IDictionary)Activator.CreateInstance(InfoAttributo.FieldType);
+            Dizionario = (IDictionary)Activator.CreateInstance(InfoAttributo.FieldType);
             List<IDataRecord> Records = DB.Risultati.Cast<IDataRecord>().ToList();
             DB.Dispose(); DB = null;
 
@@ -2734,18 +2689,18 @@ namespace AlleMex.ObjectDBAccess
                   continue;
                   }
 
-                if (HashTableIDr.Contains(ValoreChiave))
+                if (Dizionario.Contains(ValoreChiave))
                   {
-                  HashTableIDr.Remove(ValoreChiave);
+                  Dizionario.Remove(ValoreChiave);
                   }
 
-                HashTableIDr.Add(ValoreChiave, Ogg);
+                Dizionario.Add(ValoreChiave, Ogg);
                 }
               else
                 {
-                Ogg2 = (DBObject)Activator.CreateInstance(Relazione.TipoOggettoExtra);
-                Ogg2.StringaDiConnessione = this.StringaDiConnessione;
-                if (!Ogg.CopiaIn(Ogg2, false))
+                VoceExtra = (DBObject)Activator.CreateInstance(Relazione.TipoOggettoExtra);
+                VoceExtra.StringaDiConnessione = this.StringaDiConnessione;
+                if (!Ogg.CopiaIn(VoceExtra, false))
                   {
                   string stringaDiErrori = "Nella relazione di nome '" + Relazione.NomeRelazione +
                     "' per l'istanza di Id='" + Id.ToString() + "non è stato possibile copiare le proprietà extra.";
@@ -2753,9 +2708,9 @@ namespace AlleMex.ObjectDBAccess
                   continue;
                   }
 
-                CaricoProprietaExtra(Relazione, Record, Oggetto, Ogg2);
+                CaricoProprietaExtra(Relazione, Record, Oggetto, VoceExtra);
 
-                object ValoreChiave = DBObject_Utils.GetValoreAttributoDaCampo(Ogg2, Attributi, Relazione.CampoChiave);
+                object ValoreChiave = DBObject_Utils.GetValoreAttributoDaCampo(VoceExtra, Attributi, Relazione.CampoChiave);
                 if (ValoreChiave == null)
                   {
                   string stringaDiErrori = "Nella relazione di nome '" + Relazione.NomeRelazione + "' per il tipo '" +
@@ -2765,17 +2720,17 @@ namespace AlleMex.ObjectDBAccess
                   continue;
                   }
 
-                if (HashTableIDr.Contains(ValoreChiave))
+                if (Dizionario.Contains(ValoreChiave))
                   {
-                  HashTableIDr.Remove(ValoreChiave);
+                  Dizionario.Remove(ValoreChiave);
                   }
 
-                HashTableIDr.Add(ValoreChiave, Ogg2);
+                Dizionario.Add(ValoreChiave, VoceExtra);
                 }
               }
-            if (HashTableIDr.Count > 0)
+            if (Dizionario.Count > 0)
               {
-              InfoAttributo.SetValue(Oggetto, HashTableIDr);
+              InfoAttributo.SetValue(Oggetto, Dizionario);
               }
             else
               {
@@ -2828,9 +2783,7 @@ namespace AlleMex.ObjectDBAccess
         }
       catch (Exception ex)
         {
-        int StringF = 1389;
-        string StringE = ex.ToString();
-        Errori.Errore(StringF, StringE, eTipoMessaggi.Debug);
+        Errori.Errore(1389, ex.ToString(), eTipoMessaggi.Debug);
         return null;
         }
       }
@@ -2879,33 +2832,33 @@ namespace AlleMex.ObjectDBAccess
 
     private bool CaricaRelazione1_1(DBObject Oggetto, FieldInfo InfoAttributo, int Id)
       {
-      DBObject FieldInfo = null;
+      DBObject Correlato = null;
       try
         {
         // Id 0 means no related object; the field is left as it is.
         if (Id == 0) return true;
 
-        FieldInfo = InCaricamento.Find(O => O.Id == Id && InfoAttributo.FieldType.IsInstanceOfType(O));
-        if (FieldInfo != null)
+        Correlato = InCaricamento.Find(O => O.Id == Id && InfoAttributo.FieldType.IsInstanceOfType(O));
+        if (Correlato != null)
           {
-          InfoAttributo.SetValue(Oggetto, FieldInfo);
+          InfoAttributo.SetValue(Oggetto, Correlato);
           return true;
           }
 
         // An existing instance in the field is reused and reloaded; a new one is created only when
         // the field is null.
-        FieldInfo = (DBObject)InfoAttributo.GetValue(Oggetto);
-        if (FieldInfo == null)
-          FieldInfo = (DBObject)Activator.CreateInstance(InfoAttributo.FieldType);
+        Correlato = (DBObject)InfoAttributo.GetValue(Oggetto);
+        if (Correlato == null)
+          Correlato = (DBObject)Activator.CreateInstance(InfoAttributo.FieldType);
 
-        FieldInfo.StringaDiConnessione = this.StringaDiConnessione;
+        Correlato.StringaDiConnessione = this.StringaDiConnessione;
 
-        if (!Carica(FieldInfo, Id, FieldInfo.GetType()))
+        if (!Carica(Correlato, Id, Correlato.GetType()))
           {
           return false;
           }
 
-        InfoAttributo.SetValue(Oggetto, FieldInfo);
+        InfoAttributo.SetValue(Oggetto, Correlato);
         return true;
         }
       catch (Exception ex)
@@ -3048,17 +3001,8 @@ namespace AlleMex.ObjectDBAccess
                 break;
 
               case eTipoDato.TD_Campo:
-                if (Relazione.GetType() == typeof(Relazione1_1Attribute) ||
-                  Relazione.GetType() == typeof(RelazioneN_1Attribute))
-                  {
-                  ValoreDaCercare = DBObject_Utils.GetValoreAttributoDaCampo(Oggetto, AttributiDaCercare,
-                    (string)Collegamento.CampoSorgente);
-                  }
-                else
-                  {
-                  ValoreDaCercare = DBObject_Utils.GetValoreAttributoDaCampo(Oggetto, AttributiDaCercare,
-                    (string)Collegamento.CampoSorgente);
-                  }
+                ValoreDaCercare = DBObject_Utils.GetValoreAttributoDaCampo(Oggetto, AttributiDaCercare,
+                  (string)Collegamento.CampoSorgente);
 
                 // If the object has no field for the source column, the value is read from this
                 // object's stored row instead.
@@ -3127,7 +3071,6 @@ namespace AlleMex.ObjectDBAccess
           return true;
 
         DBObject Ogg = (DBObject)InfoAttributoVal;
-        Type Tipo = InfoAttributo.FieldType;
         if (!Cancellazione(Ogg, Ogg.GetType()))
           {
           return false;
@@ -3149,14 +3092,14 @@ namespace AlleMex.ObjectDBAccess
         {
         if (InfoAttributo.FieldType.GetInterface("IList") != null)
           {
-          IList ListaIdr = (IList)InfoAttributo.GetValue(Oggetto);
-          if (ListaIdr != null)
+          IList Lista = (IList)InfoAttributo.GetValue(Oggetto);
+          if (Lista != null)
             {
-            for (int i = 0; i < ListaIdr.Count; i++)
+            for (int i = 0; i < Lista.Count; i++)
               {
               // Each child of a one-to-many relation is deleted through its own Cancellazione; the
               // first failure stops the rest.
-              if (!((DBObject)ListaIdr[i]).Cancellazione(true))
+              if (!((DBObject)Lista[i]).Cancellazione(true))
                 {
                 return false;
                 }
@@ -3579,8 +3522,8 @@ namespace AlleMex.ObjectDBAccess
               // The dictionary branch also copies the item's own mapped fields into the bridge
               // row. Only fields whose column exists in the bridge table are copied, and _ID is
               // never copied. This is how extra link properties are stored.
-              List<string> Campi2 = new List<string>();
-              DBObject_Utils.LeggiCampiDaTabella(StringaDiConnessione, NomeTabella, Campi2);
+              List<string> ColonneTabella = new List<string>();
+              DBObject_Utils.LeggiCampiDaTabella(StringaDiConnessione, NomeTabella, ColonneTabella);
 
               DB.Comando.CommandType = CommandType.Text;
               DB.Comando.Parameters.Clear();
@@ -3602,17 +3545,17 @@ namespace AlleMex.ObjectDBAccess
                 string NomeCampo = "";
                 Type TipoCampo = null;
                 object ValoreCampo = null;
-                object TCheck = null;
-                if ((TCheck = DBObject.ContieneTipo(Values, typeof(CampoAttribute))) != null)
+                object AttributoTrovato = null;
+                if ((AttributoTrovato = DBObject.ContieneTipo(Values, typeof(CampoAttribute))) != null)
                   {
-                  NomeCampo = ((CampoAttribute)TCheck).NomeCampo;
+                  NomeCampo = ((CampoAttribute)AttributoTrovato).NomeCampo;
                   TipoCampo = CampoDaLeggere.FieldType;
                   if (!(CampoDaLeggere.Name.ToUpper() == "_ID"))
                     {
                     ValoreCampo = CampoDaLeggere.GetValue(Ogg);
 
                     string NomeParametro = "@" + NomeCampo;
-                    if (!Campi2.Contains(NomeCampo))
+                    if (!ColonneTabella.Contains(NomeCampo))
                       {
                       string stringaDiErrori = "Errore: nel database non è definito il campo: '" + NomeCampo + "'";
                       Errori.Errore(Oggetto, 109, stringaDiErrori, eTipoMessaggi.Debug);
@@ -3770,7 +3713,7 @@ namespace AlleMex.ObjectDBAccess
 
           // One-to-one children are saved before this row is written. Their Id is stored in this
           // row as the foreign key, and a new child only gets its Id during its own save.
-          if ((Relazione1_1Attribute)DBObject.ContieneTipo(Attributi, typeof(Relazione1_1Attribute)) != null)
+          if (DBObject.ContieneTipo(Attributi, typeof(Relazione1_1Attribute)) != null)
             {
             DBObject ValoreCasted = (DBObject)InfoAttributo.GetValue(Oggetto);
             if (ValoreCasted != null)
@@ -3851,14 +3794,14 @@ namespace AlleMex.ObjectDBAccess
         bool Primo = true;
 
         DB.Comando.Parameters.Clear();
-        string Stringa1 = "";
-        string Stringa2 = "";
-        string Stringa3 = "";
+        string ComandoInsert = "";
+        string ValoriInsert = "";
+        string ComandoUpdate = "";
 
         if (Inserimento)
           {
-          Stringa1 = "INSERT INTO " + NomeTabella + " (";
-          Stringa2 = ") VALUES (";
+          ComandoInsert = "INSERT INTO " + NomeTabella + " (";
+          ValoriInsert = ") VALUES (";
           }
         else
           {
@@ -3875,11 +3818,11 @@ namespace AlleMex.ObjectDBAccess
           // bare names.
           if (TipoDatabase == cTipoDatabase.eTipoDatabase.Access)
             {
-            Stringa3 = "UPDATE `" + NomeTabella + "` SET ";
+            ComandoUpdate = "UPDATE `" + NomeTabella + "` SET ";
             }
           else
             {
-            Stringa3 = "UPDATE " + NomeTabella + " SET ";
+            ComandoUpdate = "UPDATE " + NomeTabella + " SET ";
             }
           }
 
@@ -3892,17 +3835,17 @@ namespace AlleMex.ObjectDBAccess
           string NomeCampo = "";
           Type TipoCampo = null;
           object ValoreCampo = null;
-          object TCheck = null;
+          object AttributoTrovato = null;
 
           // For 1-1 and N-1 relations the column holds the Id of the referenced object, written as
           // int. A null reference is stored as 0, and the loader treats 0 as "no relation".
-          if ((TCheck = DBObject.ContieneTipo(Attributi, typeof(Relazione1_1Attribute))) != null ||
-            (TCheck = DBObject.ContieneTipo(Attributi, typeof(RelazioneN_1Attribute))) != null)
+          if ((AttributoTrovato = DBObject.ContieneTipo(Attributi, typeof(Relazione1_1Attribute))) != null ||
+            (AttributoTrovato = DBObject.ContieneTipo(Attributi, typeof(RelazioneN_1Attribute))) != null)
             {
-            if (TCheck.GetType() == typeof(Relazione1_1Attribute))
-              NomeCampo = (string)((Relazione1_1Attribute)TCheck).ListaCollegamenti[0].CampoSorgente;
+            if (AttributoTrovato.GetType() == typeof(Relazione1_1Attribute))
+              NomeCampo = (string)((Relazione1_1Attribute)AttributoTrovato).ListaCollegamenti[0].CampoSorgente;
             else
-              NomeCampo = (string)((RelazioneN_1Attribute)TCheck).ListaCollegamenti[0].CampoSorgente;
+              NomeCampo = (string)((RelazioneN_1Attribute)AttributoTrovato).ListaCollegamenti[0].CampoSorgente;
 
             TipoCampo = typeof(int);
 
@@ -3915,9 +3858,9 @@ namespace AlleMex.ObjectDBAccess
               ValoreCampo = ((DBObject)Campo.GetValue(Oggetto)).Id;
               }
             }
-          else if ((TCheck = DBObject.ContieneTipo(Attributi, typeof(CampoAttribute))) != null)
+          else if ((AttributoTrovato = DBObject.ContieneTipo(Attributi, typeof(CampoAttribute))) != null)
             {
-            NomeCampo = ((CampoAttribute)TCheck).NomeCampo;
+            NomeCampo = ((CampoAttribute)AttributoTrovato).NomeCampo;
             TipoCampo = Campo.FieldType;
             // This compares against "ID" with no underscore, while other places test "_ID". Only a
             // field named exactly Id (in any case) is forced from Oggetto.Id here.
@@ -3973,39 +3916,39 @@ namespace AlleMex.ObjectDBAccess
               {
               if (!Primo)
                 {
-                Stringa1 += ",";
-                Stringa2 += ",";
+                ComandoInsert += ",";
+                ValoriInsert += ",";
                 }
 
               switch (TipoDatabase)
                 {
                 case cTipoDatabase.eTipoDatabase.Access:
-                  Stringa1 = Stringa1 + "`" + NomeCampo + "`";
+                  ComandoInsert = ComandoInsert + "`" + NomeCampo + "`";
                   break;
 
                 case cTipoDatabase.eTipoDatabase.SQLServerCE:
-                  Stringa1 += NomeCampo;
+                  ComandoInsert += NomeCampo;
                   break;
 
                 case cTipoDatabase.eTipoDatabase.SQLServer_File:
                 case cTipoDatabase.eTipoDatabase.SQLServer:
-                  Stringa1 += NomeCampo;
+                  ComandoInsert += NomeCampo;
                   break;
                 }
 
-              Stringa2 += NomeParametro;
+              ValoriInsert += NomeParametro;
               }
             else
               {
-              if (!Primo) Stringa3 += ",";
+              if (!Primo) ComandoUpdate += ",";
 
               if (TipoDatabase == cTipoDatabase.eTipoDatabase.Access)
                 {
-                Stringa3 = Stringa3 + "`" + NomeCampo + "`" + "=" + NomeParametro;
+                ComandoUpdate = ComandoUpdate + "`" + NomeCampo + "`" + "=" + NomeParametro;
                 }
               else
                 {
-                Stringa3 = Stringa3 + NomeCampo + "=" + NomeParametro;
+                ComandoUpdate = ComandoUpdate + NomeCampo + "=" + NomeParametro;
                 }
               }
             Primo = false;
@@ -4013,14 +3956,14 @@ namespace AlleMex.ObjectDBAccess
           }
         if (Inserimento)
           {
-          Stringa2 += ")";
-          Stringa1 += Stringa2;
+          ValoriInsert += ")";
+          ComandoInsert += ValoriInsert;
 
-          DB.Comando.CommandText = Stringa1;
+          DB.Comando.CommandText = ComandoInsert;
           }
         else
           {
-          DB.Comando.CommandText = Stringa3 + " WHERE ";
+          DB.Comando.CommandText = ComandoUpdate + " WHERE ";
           DB.AddFilterWhere(GetCampoEstesoDaAttributo(TipoDaSalvare, "_Id"), "=", Oggetto.Id);
           }
 
