@@ -71,13 +71,13 @@ namespace AlleMex.ObjectDBAccess
 			OrigineDati.Items.Clear();
 
 			String Descrizione = "";
-			// Tries enum values 1 to 4. A value that fails to map to a description is left out of
-			// the list.
-			for (Int32 x = 1; x<5; x++)
+			// Tries every engine from Access to SQLServer_File. A value that fails to map to a
+			// description is left out of the list.
+			for (var Tipo = cTipoDatabase.eTipoDatabase.Access; Tipo <= cTipoDatabase.eTipoDatabase.SQLServer_File; Tipo++)
 			{
 				try
 				{
-					Descrizione = StringEnum.GetStringValue((cTipoDatabase.eTipoDatabase) x);
+					Descrizione = StringEnum.GetStringValue(Tipo);
 					OrigineDati.Items.Add(Descrizione);
 				}
 				catch
@@ -96,7 +96,7 @@ namespace AlleMex.ObjectDBAccess
 				toolTip1.SetToolTip(NomeDatabase, NomeDatabase.Text);
 		}
 
-		private void button1_Click(object sender, EventArgs e)
+		private void bAnnulla_Click(object sender, EventArgs e)
 		{
 			// Any result other than OK makes GetStringaDiConnessione return null.
 			this.DialogResult = System.Windows.Forms.DialogResult.Abort;
@@ -348,7 +348,7 @@ namespace AlleMex.ObjectDBAccess
             this.bAnnulla.TabIndex = 14;
             this.bAnnulla.Text = "Annulla";
             this.bAnnulla.UseVisualStyleBackColor = true;
-            this.bAnnulla.Click += new System.EventHandler(this.button1_Click);
+            this.bAnnulla.Click += new System.EventHandler(this.bAnnulla_Click);
             // 
             // bTest
             // 
