@@ -562,21 +562,21 @@ namespace AlleMex.ObjectDBAccess
         }
         public void Modified(DBObject sender = null, string PropertyName = "", bool TieneTraccia = true)
         {
-            DBObject Send = sender == null ? this : sender;
+            DBObject Mittente = sender == null ? this : sender;
             try
             {
                 // The bool argument cannot bind to the DBObject parameter, so this resolves to the
-                // private Modified(bool) of Send. That overload ignores the change while Send is
-                // loading or copying.
-                Send.Modified(TieneTraccia);
-                Send.NotifyPropertyChanged(PropertyName);
+                // private Modified(bool) of Mittente. That overload ignores the change while
+                // Mittente is loading or copying.
+                Mittente.Modified(TieneTraccia);
+                Mittente.NotifyPropertyChanged(PropertyName);
 
-                if (Send.OnModifiedField == null)
+                if (Mittente.OnModifiedField == null)
                     return;
                 // Handlers run one by one through DynamicInvoke. An exception in one stops the
-                // rest and is logged as error 140 on this instance, not on Send.
-                foreach (ModificaProprieta item in Send.OnModifiedField.GetInvocationList())
-                    item.DynamicInvoke(Send, PropertyName);
+                // rest and is logged as error 140 on this instance, not on Mittente.
+                foreach (ModificaProprieta item in Mittente.OnModifiedField.GetInvocationList())
+                    item.DynamicInvoke(Mittente, PropertyName);
 
             }
             catch (Exception Ex)
