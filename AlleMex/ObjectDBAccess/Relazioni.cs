@@ -166,7 +166,7 @@ namespace AlleMex.ObjectDBAccess
                 Inizializzata = true;
                 return true;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return false;
             }
@@ -183,7 +183,7 @@ namespace AlleMex.ObjectDBAccess
                 return "Id" + NomeTabella;
 
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return null;
             }
@@ -195,7 +195,7 @@ namespace AlleMex.ObjectDBAccess
                 string NomeTabella = DBObject_Utils.GetNomeTabella(Tipo);
                 return "Id" + NomeTabella;
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 return null;
                 
@@ -212,7 +212,7 @@ namespace AlleMex.ObjectDBAccess
                 string NomeTabella = DBObject_Utils.GetNomeTabella(Tipo);
                 return "Id" + NomeTabella;
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 return null;
             }
