@@ -899,22 +899,17 @@ namespace AlleMex.ObjectDBAccess
 
                 // For types that DB_Access.IsSemplice accepts, setting Id is enough to delete.
                 // Other types are loaded first.
+                bool Caricato = true;
                 if (DB_Access.IsSemplice(((DBObject)Ogg).GetType()))
                     ((DBObject)Ogg).Id = Id;
                 else
-                    if (((DBObject)Ogg).Carica(Id) == false)
-                    {
-                        // The delete runs in the transaction opened above, so it is committed here.
+                    if ((Caricato = ((DBObject)Ogg).Carica(Id)) == false)
                         ((DBObject)Ogg).Id = Id;
-                        var EsitoCancellazione = ((DBObject)Ogg).Cancellazione(true);
-                        if (EsitoCancellazione && ((DBObject)Ogg).Transazione != null)
-                            ((DBObject)Ogg).Transazione.Commit();
-                        return EsitoCancellazione;
-                    }
 
-                // This runs the constraint check and, when the Richiesta bit is set, the prompt.
-                // Answering No returns true, so the commit below still runs.
-                var Esito = ((DBObject)Ogg).Cancella(true);
+                // Cancella runs the constraint check and, when the Richiesta bit is set, the
+                // prompt. Answering No returns true, so the commit below still runs. An object that
+                // cannot be loaded is deleted by Id through Cancellazione, in the same transaction.
+                var Esito = Caricato ? ((DBObject)Ogg).Cancella(true) : ((DBObject)Ogg).Cancellazione(true);
                 if (Esito)
                 {
                     if (((DBObject)Ogg).Transazione != null)
